@@ -1,0 +1,38 @@
+using SydeLio.Models;
+using SydeLio.Utils.Frames;
+using SydeLio.Utils.RequestFactories;
+
+using static SydeLio.Utils.Extensions.Extension;
+
+namespace SydeLio.MessageExtractors
+{
+    /// <summary>
+    /// Payload sits between a 2-byte header and a trailing 2-byte CRC, so DataLength is the frame
+    /// length minus 4.
+    /// </summary>
+    public class AsiLunaSettingsExtractor : BaseExtractor
+    {
+        public AsiLunaSettingsExtractor(byte[] received, int dataOffset = 2)
+            : base(received, dataOffset)
+        {
+            // The last two bytes are the received CRC.
+            CrcReceived = Received.GetSlice(Received.Length - 2);
+            DataLength = Received.Length - 2 - 2;
+            Data = Received.GetSlice(DataOffset, DataLength);
+            // Multi-byte fields are decoded little-endian.
+            IsLittleIndian = true;
+        }
+
+        public AsiLunaSettingsModel Extract
+        {
+            get => new AsiLunaSettingsModel
+            {
+                MaxRegenBrakingTorque = this.ExtractInt16(Frame.AsiLunaSettingsGeneric.MaxRegenBrakingTorque),
+                MaximumFieldWeakening = this.ExtractInt16(Frame.AsiLunaSettingsGeneric.MaximumFieldWeakening),
+                TrottleDeadbandThreshold = this.ExtractInt16(Frame.AsiLunaSettingsGeneric.TrottleDeadbandThreshold),
+                PositiveMotoringTorque = this.ExtractInt16(Frame.AsiLunaSettingsGeneric.PositiveMotoringTorque),
+                EngineBrakingTorque = this.ExtractInt16(Frame.AsiLunaSettingsGeneric.EngineBrakingTorque),
+            };
+        }
+    }
+}

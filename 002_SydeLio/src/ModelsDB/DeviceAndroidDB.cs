@@ -1,0 +1,15 @@
+using SQLite;
+using System;
+
+namespace SydeLio.ModelsDB
+{
+    /// <summary>
+    /// Device id and name row for Android.
+    /// </summary>
+    public class DeviceAndroidDB
+    {
+        [PrimaryKey, MaxLength(36)]
+        public String DeviceId { get; set; }
+        public String DeviceName { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+using SQLite;
+using System;
+
+namespace SydeLio.ModelsDB
+{
+    /// <summary>
+    /// A named timestamp, keyed by the name.
+    /// </summary>
+    public class PeriodDB
+    {
+        [PrimaryKey, MaxLength(20)]
+        public string Name { get; set; }
+        public DateTime DateTime { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+namespace SydeLio.Utils
+{
+    /// <summary>
+    /// These are background process kinds. Connection and Trip each have a matching cancellation
+    /// event.
+    /// </summary>
+    public enum BgProcess
+    {
+        Connection,
+        Communication,
+        Trip
+    }
+}

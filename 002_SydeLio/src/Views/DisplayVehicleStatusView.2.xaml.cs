@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace SydeLio.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DisplayVehicleStatusView : ContentView
+    {
+        public DisplayVehicleStatusView()
+        {
+            // Builds the XAML layout; named elements are null until this runs.
+            InitializeComponent();
+        }
+    }
+}
