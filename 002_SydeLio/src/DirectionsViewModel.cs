@@ -574,7 +574,7 @@ namespace SydeLio
 
             // Rerouting happens only on the change to off-track and only for user-created paths,
             // so GPX routes are not recalculated. The flag below still follows the current state.
-            if (!_wasOffTrack && Track.IsOffTrack && Track.CurrentPath.Source == PathSourceType.User)
+            if (!_wasOffTrack && Track.IsOffTrack && Track.CurrentPath.Source == ICoordinatePath.PathSource.GraphHopper)
             {
                 _wasOffTrack = true;
                 Util.ToastAlert("Recalculating...");

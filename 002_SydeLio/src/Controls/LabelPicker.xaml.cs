@@ -45,7 +45,7 @@ namespace SydeLio.Controls
             picker.SelectedItem = SelectedItem;
             // Subscribes to the shared localization manager with no matching unsubscribe, so the
             // manager keeps a reference to this control.
-            LocalizationResourceManager.Current.PropertyChanged += Language_Changed;
+            Xamarin.CommunityToolkit.Helpers.LocalizationResourceManager.Current.PropertyChanged += Language_Changed;
             picker.SelectedIndexChanged += OnSelectedChanged;
 
         }

@@ -37,7 +37,7 @@ namespace SydeLio.Controls
             picker.ItemsSource = ItemsSource;
             picker.SelectedItem = SelectedItem;
             picker.SelectedIndexChanged += OnSelectedChanged;
-            LocalizationResourceManager.Current.PropertyChanged += Language_Changed;
+            Xamarin.CommunityToolkit.Helpers.LocalizationResourceManager.Current.PropertyChanged += Language_Changed;
 
         }
         /// <summary>

@@ -18,6 +18,11 @@ namespace SydeLio.MessageExtractors
         private static bool IsDataFrame(byte[] received)
             => (received is not null && received.Length == (ASSISTS_NR * 2));
 
+        public AssistLevelsMapExtractor(byte[] received)
+            : base((IsDataFrame(received) ? 0 : 2), received, (IsDataFrame(received) ? 0 : 2))
+        {
+        }
+
         public AssistLevelsMapModel Extract
         {
             get

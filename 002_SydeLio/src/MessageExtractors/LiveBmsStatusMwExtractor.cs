@@ -46,7 +46,7 @@ namespace SydeLio.MessageExtractors
                 // temperature offset; the count comes from the frame.
                 for (int i = 0; i < ret.NTCNumber; i++)
                 {
-                    FrameItem item = new FrameItem(Frame.BmsStatusMw.Temperature.Offset + 2 * i, Frame.BmsStatusMw.Temperature.LengthBits, min: 0, max: 255, multiplicator: 1, additioner: 0);
+                    FrameItem item = new FrameItem(Frame.BmsStatusMw.Temperature.Offset + 2 * i, Frame.BmsStatusMw.Temperature.LengthBits, mask: 0, forcedValue: 255, scaling: 1, offset: 0);
                     ret.Temperatures.Add((int)ExtractUInt16(item));
                 }
                 return ret;

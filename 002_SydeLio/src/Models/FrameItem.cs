@@ -27,24 +27,24 @@ namespace SydeLio.Models
         public byte MaskNew { get {return (byte)((0xFF) >> (8 - LengthBits));} }
         public double Ratio { get; set; }
         public double ValueOffset { get; set; }
-        public FrameItem(int offset, int lengthBits, int shift=0, byte mask = 0xFF, double ratio = 1.0, double valueOffset = 0)
+        public FrameItem(int startByte, int startBit, int mask=0, byte forcedValue = 0xFF, double scaling = 1.0, double offset = 0)
         {
-            Offset = offset;
-            LengthBits = lengthBits;
-            Shift = shift;
-            Mask = mask;
-            Ratio = ratio;
-            ValueOffset = valueOffset;
+            Offset = startByte;
+            LengthBits = startBit;
+            Shift = mask;
+            Mask = forcedValue;
+            Ratio = scaling;
+            ValueOffset = offset;
         }
     }
     public class FrameItemAsi : FrameItem
     {
         public byte ValueByte { get; set; }
         public byte Address { get; set; }
-        public FrameItemAsi(int offset, int length, int shift = 0, double ratio = 1.0, byte valueByte = 0, byte address = 0) : 
-            base (offset, length, shift, 0xFF, ratio)
+        public FrameItemAsi(int startByte, int startBit, int mask = 0, double scaling = 1.0, byte forcedValue = 0, byte address = 0) : 
+            base (startByte, startBit, mask, 0xFF, scaling)
         {
-            ValueByte = valueByte;
+            ValueByte = forcedValue;
             Address = address;
         }
     }
@@ -52,10 +52,10 @@ namespace SydeLio.Models
     {
         public byte ValueByte { get; set; }
         public byte Address { get; set; }
-        public FrameItemEggProtocol(int offset, int length, int shift = 0, double ratio = 1.0, byte valueByte = 0, byte address = 0) : 
-            base (offset, length, shift, 0xFF, ratio)
+        public FrameItemEggProtocol(int startByte, int startBit, int mask = 0, double scaling = 1.0, byte forcedValue = 0, byte address = 0) : 
+            base (startByte, startBit, mask, 0xFF, scaling)
         {
-            ValueByte = valueByte;
+            ValueByte = forcedValue;
             Address = address;
         }
     }

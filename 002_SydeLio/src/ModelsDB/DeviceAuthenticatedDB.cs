@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 using SQLite;
 using System;
 
-namespace SydeLio.ModelsDB
+namespace SydeLio.Models
 {
     /// <summary>
     /// Persisted authentication state for a device. The Ignore properties are computed and are not

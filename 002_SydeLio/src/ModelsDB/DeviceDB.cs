@@ -6,7 +6,7 @@ using SQLite;
 using System;
 using System.Linq;
 
-namespace SydeLio.ModelsDB
+namespace SydeLio.Models
 {
     /// <summary>
     /// A device record built either from a BLE scan or from a stored authenticated record. Rssi and

@@ -1,7 +1,7 @@
 using SQLite;
 using System;
 
-namespace SydeLio.ModelsDB
+namespace SydeLio.Models
 {
     /// <summary>
     /// A named timestamp, keyed by the name.

@@ -1,7 +1,7 @@
 using SQLite;
 using System;
 
-namespace SydeLio.ModelsDB
+namespace SydeLio.Models
 {
     /// <summary>
     /// One settings blob. SetId groups blobs under a parent list.

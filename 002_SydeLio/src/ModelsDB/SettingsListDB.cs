@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using SQLite;
 using SydeLio.Utils.Definitions;
 
-namespace SydeLio.ModelsDB
+namespace SydeLio.Models
 {
     /// <summary>
     /// A saved settings set. Settings is loaded separately, because SQLite does not store the list.

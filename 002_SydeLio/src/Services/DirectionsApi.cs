@@ -21,6 +21,9 @@ namespace SydeLio.Services
         /// </summary>
         static string apiKey = "YOUR_GRAPHHOPPER_API_KEY";
 
+        // GraphHopper host, read once from SYDELIO_GRAPHHOPPER_URL (default: the local stand-in)
+        static string host = Environment.GetEnvironmentVariable("SYDELIO_GRAPHHOPPER_URL") ?? "http://127.0.0.1:5180";
+
         /// <summary>
         /// When a current position is known, it is sent as the point parameter so results are
         /// biased toward the rider. Without a position the search is unbiased.
@@ -38,7 +41,7 @@ namespace SydeLio.Services
             }
 
             // Build the Geocode API request URL
-            string url = "https://graphhopper.com/api/1/geocode?q=" + WebUtility.UrlEncode(query.Trim()) +
+            string url = host + "/api/1/geocode?q=" + WebUtility.UrlEncode(query.Trim()) +
                 bias + "&locale=en-US&key=" + apiKey;
 
             using (var client = new HttpClient())
@@ -73,7 +76,7 @@ namespace SydeLio.Services
             string locFrom = string.Format(CultureInfo.InvariantCulture, "{0},{1}", position.Latitude, position.Longitude);
             string locTo = string.Format(CultureInfo.InvariantCulture, "{0},{1}", destination.Point.Latitude, destination.Point.Longitude);
             // Coordinates are requested unencoded, as lat/lon arrays, and include elevation.
-            string url = "https://graphhopper.com/api/1/route?point=" + locFrom + "&point=" + locTo +
+            string url = host + "/api/1/route?point=" + locFrom + "&point=" + locTo +
                 "&vehicle=car&locale=en-US&elevation=true" +
                 "&points_encoded=false" +
                 "&key=" + apiKey;

@@ -135,7 +135,7 @@ namespace SydeLio.ViewModels
 
         public NavigationDataModel GetNavigationData()
         {
-            if (CurrentPath == null || CurrentPath.Source != PathSource.GraphHopper) return null;
+            if (CurrentPath == null || CurrentPath.Source != ICoordinatePath.PathSource.GraphHopper) return null;
             var gp = CurrentPath as GraphHopperPath;
             // Takes the first instruction whose start index lies after the current segment; with
             // _currentSegment at -1 this is the first instruction.

@@ -1,15 +1,17 @@
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 using SydeLio.ViewModels;
 
 namespace SydeLio.Views
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AsiAutotunePage : ContentPage
     {
 
         /// <summary>
-        /// All bindings for this page are wired here in code. The view model gets the page itself,
+        /// All bindings for this page are wired here in code. The view model gets the page's Navigation,
         /// and the Expander, Entry and Button states follow its properties by name.
         /// </summary>
         public AsiAutotunePage()
@@ -19,7 +21,7 @@ namespace SydeLio.Views
             InitializeComponent();
 
             // Bind the ViewModel to the View.
-            BindingContext = new AsiAutotuneViewModel(this);
+            BindingContext = new AsiAutotuneViewModel(Navigation);
 
 
             // Bind the IsExpanded property of the Expander control.

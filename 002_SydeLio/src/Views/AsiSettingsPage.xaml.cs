@@ -16,7 +16,6 @@ using System;
 using static SydeLio.Controls.SettingControlButtonPanel;
 using System.Linq;
 using SydeLio.ModelsApi;
-using SydeLio.Models.Database;
 using Xamarin.CommunityToolkit.Effects;
 
 namespace SydeLio.Views

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 
 using SydeLio.ViewModels;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using System.Threading;
 using CommunityToolkit.Mvvm.Messaging;
 using SydeLio.Messages;
@@ -20,8 +21,10 @@ using SydeLio.MessageExtractors;
 
 namespace SydeLio.Views
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Dashboard2Page : ContentPage
     {
+        private static string TAG = "Dashboard2Page";
 
         Dashboard2ViewModel viewModel;
         long LastButtonChange;
@@ -45,6 +48,9 @@ namespace SydeLio.Views
         public Dashboard2Page()
         {
             InitializeComponent();
+            speedValueLabel.VerticalOptions = LayoutOptions.EndAndExpand;
+            lockIcon.VerticalOptions = LayoutOptions.EndAndExpand;
+            roadBtn.VerticalOptions = LayoutOptions.StartAndExpand;
             SizeChanged += DashboardSizeChanged;
 
             // Starting the last change one full interval in the past lets the very first dashboard

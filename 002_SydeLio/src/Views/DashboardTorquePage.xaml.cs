@@ -6,18 +6,20 @@ using SydeLio.Messages;
 using SydeLio.Models;
 using SydeLio.Services;
 using SydeLio.Utils;
-using SydeLio.Utils.Composing;
 using SydeLio.Utils.Definitions;
 using SydeLio.Utils.Extensions;
 using SydeLio.Utils.Requests;
 using SydeLio.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace SydeLio.Views
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DashboardTorquePage : ContentPage
     {
+        static String TAG = "DashboardTorquePage";
        
         private DashboardTorqueViewModel viewModel;
         private readonly Guid TAG_ID = Guid.NewGuid();

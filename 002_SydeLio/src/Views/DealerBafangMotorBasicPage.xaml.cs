@@ -1,7 +1,4 @@
-using SydeLio.API;
 using SydeLio.Controls;
-using SydeLio.Embedded;
-using SydeLio.Exceptions;
 using SydeLio.Helpers;
 using SydeLio.MessageBuilders;
 using SydeLio.MessageExtractors;

@@ -6,7 +6,6 @@ using SydeLio.ViewModels;
 using SydeLio.Controls;
 using SydeLio.Helpers;
 using System.Globalization;
-using SydeLio.Classes;
 
 namespace SydeLio.Views
 {

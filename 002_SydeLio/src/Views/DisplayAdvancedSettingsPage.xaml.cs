@@ -19,6 +19,9 @@ namespace SydeLio.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DisplayAdvancedSettingsPage : ContentPage
     {
+        private static string TAG = "DisplayAdvancedSettingsPage";
+        private static double CurrentRatioStep = 0.02;
+
         /// <summary>
         /// Created and given this page as its owner; the same instance is the BindingContext and
         /// the target of every reply handler below.

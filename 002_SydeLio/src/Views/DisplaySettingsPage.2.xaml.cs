@@ -1,4 +1,3 @@
-using static SydeLio.Models.Resources;
 using SydeLio.Controls;
 using SydeLio.Helpers;
 using Xamarin.Forms;
@@ -9,6 +8,8 @@ namespace SydeLio.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DisplaySettingsPage : ContentPage, Models.IDisplayWriteModelGenerator, ISettingActionButtons
     {
+        private StackLayout Container;
+
         /// <summary>
         /// Page resources must be assigned before any FindStaticResource call that reads
         /// GridLineLayout, OneColumn or FourColumns. Keys not defined here, such as
@@ -20,7 +21,7 @@ namespace SydeLio.Views
             var pageResources = new ResourceDictionary();
 
             var gridLineLayout = new Style(typeof(Grid));
-            gridLineLayout.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(13d, 0d) });
+            gridLineLayout.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(13d, 0d) });
             pageResources.Add("GridLineLayout", gridLineLayout);
 
             var oneColumn = new ColumnDefinitionCollection();

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace SydeLio.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DisplayVehicleStatusView : ContentView
     {
         public DisplayVehicleStatusView()

@@ -1,6 +1,4 @@
 using Xamarin.Forms;
-using SydeLio.Services.ConnectionServices;
-using SydeLio.Data;
 using SydeLio.ViewModels;
 using FFImageLoading.Forms;
 using FFImageLoading.Svg.Forms;

@@ -2,7 +2,7 @@ using System;
 
 using SydeLio.Messages;
 using SydeLio.Models;
-using SydeLio.Services.MessageService;
+using SydeLio.Services;
 using SydeLio.Utils;
 using SydeLio.ViewModels;
 

@@ -19,7 +19,6 @@ using SydeLio.Utils.Texts;
 using SydeLio.Utils.Definitions;
 using SydeLio.Utils.Requests;
 using SydeLio.Utils.Extensions;
-using SydeLio.Utils.Hex;
 using SydeLio.ViewModels;
 using SydeLio.MessageExtractors;
 using SydeLio.Messages.PHTV8;

@@ -6,7 +6,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Microcharts;
 using SkiaSharp;
-using SydeLio.Model;
 using CommunityToolkit.Mvvm.Messaging;
 using SydeLio.Messages;
 using SydeLio.Utils;

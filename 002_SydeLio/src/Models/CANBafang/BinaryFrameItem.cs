@@ -24,11 +24,11 @@ namespace SydeLio.Models.CANBafang
         public float Ratio { get; }
         public float ValueOffset { get; }
 
-        public BinaryFrameItem(int byteOffset, int byteLength, float ratio = 1.0f, float offset = 0.0f)
+        public BinaryFrameItem(int startIndex, int byteCount, float multiplier = 1.0f, float offset = 0.0f)
         {
-            ByteOffset = byteOffset;
-            ByteLength = byteLength;
-            Ratio = ratio;
+            ByteOffset = startIndex;
+            ByteLength = byteCount;
+            Ratio = multiplier;
             ValueOffset = offset;
         }
 

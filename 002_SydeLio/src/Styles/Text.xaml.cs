@@ -1,7 +1,7 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace SydeLio
+namespace SydeLio.Styles
 {
     public partial class Text : ResourceDictionary
     {

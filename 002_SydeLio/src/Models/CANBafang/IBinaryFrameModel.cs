@@ -1,0 +1,8 @@
+namespace SydeLio.Models.CANBafang
+{
+    public interface IBinaryFrameModel
+    {
+        void FromBinaryFrame(byte[] frame);
+        byte[] ToBinaryFrame();
+    }
+}

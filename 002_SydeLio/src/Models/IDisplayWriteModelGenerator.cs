@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace SydeLio.Models
+{
+    public interface IDisplayWriteModelGenerator
+    {
+        RequestModel[] GetDisplayWriteModels();
+        Dictionary<RequestModel, byte[]> GetExpectedFrames();
+    }
+}

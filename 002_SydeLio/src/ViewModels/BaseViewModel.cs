@@ -1,0 +1,6 @@
+namespace SydeLio.ViewModels
+{
+    public class BaseViewModel : SimpleBaseViewModel
+    {
+    }
+}
