@@ -22,7 +22,6 @@ using SydeLio.ModelsApi;
 using SydeLio.IPermissions;
 using SydeLio.Languages;
 using SQLitePCL;
-using SydeLio.Storage;
 
 namespace SydeLio
 {
@@ -77,7 +76,7 @@ namespace SydeLio
 			MessagingCenterHelper.Subscribe(TAG, SubscribeToMessages);
 			// Starts from the default display settings, replacing whatever StoredSettings.Load may
 			// have set.
-			MySettings.Default.DisplaySettings = new DisplaySettingsModel(Definitions.Defs.DisplaySettingsDefault);
+			MySettings.Default.DisplaySettings = new DisplaySettingsModel(Utils.Definitions.Defs.DisplaySettingsDefault);
 
 			MainPage = new MainPage();
 		
@@ -252,15 +251,15 @@ namespace SydeLio
 			MySettings.Default.DevicesName = DB_Settings?.GetDevicesNames();
 			if (isDebugMode)
 			{
-                DBCaches.DBCache.LoadAllSettings();
+                Utils.DBCaches.DBCache.LoadAllSettings();
 			}
-            DBCaches.DBCache.LoadDisplaySettings();
+            Utils.DBCaches.DBCache.LoadDisplaySettings();
             Util.LoadBafangSettingsModes(new string[] { Utils.Texts.Text.ROAD, Utils.Texts.Text.OFFROAD, Utils.Texts.Text.EPAC});
-			DBCaches.DBCache.LoadBafangExtra();
-			DBCaches.DBCache.LoadLishuiSettings();
-			DBCaches.DBCache.LoadKuntengSettings();
-			DBCaches.DBCache.LoadAsiSettings();
-			DBCaches.DBCache.LoadLunaAsiSettings();
+			Utils.DBCaches.DBCache.LoadBafangExtra();
+			Utils.DBCaches.DBCache.LoadLishuiSettings();
+			Utils.DBCaches.DBCache.LoadKuntengSettings();
+			Utils.DBCaches.DBCache.LoadAsiSettings();
+			Utils.DBCaches.DBCache.LoadLunaAsiSettings();
 
  			Util.sendInfoLogMessage($"Sending AddPagesWithSettings");
 			// Sent last, so receivers see caches that are already loaded.

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using SydeLio.Models;
 using SydeLio.Utils;
 using SydeLio.Utils.Definitions;
-using SydeLio.Utils.Enums;
+using static SydeLio.Utils.Enums;
 using SydeLio.ViewModels;
 using Plugin.BLE.Abstractions.Contracts;
 

@@ -193,7 +193,7 @@ namespace SydeLio
             }
         }
 
-         private SerchInstructionModel _InstructionsItem = Defaults.Default.SearchRefreshInstruction;
+         private SerchInstructionModel _InstructionsItem = Utils.Defaults.Default.SearchRefreshInstruction;
           public SerchInstructionModel InstructionsItem
           {
               get => _InstructionsItem;
@@ -433,11 +433,11 @@ namespace SydeLio
              // and the normal refresh hint.
              if (await IPermissions.Permission.CheckOrRequestNotifications(requestPermissions) != PermissionStatus.Granted)
              {
-                InstructionsItem = Defaults.Default.SearchNotificationsPermissionsInstruction;
+                InstructionsItem = Utils.Defaults.Default.SearchNotificationsPermissionsInstruction;
              }
              else
              {
-                   InstructionsItem = Defaults.Default.SearchRefreshInstruction;
+                   InstructionsItem = Utils.Defaults.Default.SearchRefreshInstruction;
              }
 
             return true;
@@ -824,7 +824,7 @@ namespace SydeLio
             else
             {
                 ClearItems("IsBluetoothOn");
-                InstructionsItem = Defaults.Default.SearchBluetoothOffInstruction;
+                InstructionsItem = Utils.Defaults.Default.SearchBluetoothOffInstruction;
             }
             return result == true;
         }
@@ -843,7 +843,7 @@ namespace SydeLio
             if(result != true)
             {
                 ClearItems("IsGpsOn");
-                InstructionsItem = Defaults.Default.SearchGpsOffInstruction;
+                InstructionsItem = Utils.Defaults.Default.SearchGpsOffInstruction;
             }
 
             return result == true;
@@ -867,7 +867,7 @@ namespace SydeLio
             if (storageStatus != PermissionStatus.Granted)
             {
                 ClearItems("HasStoragePermissions");
-                InstructionsItem = Defaults.Default.SearchStoragePermissionDeniedInstruction;
+                InstructionsItem = Utils.Defaults.Default.SearchStoragePermissionDeniedInstruction;
             }
             else
             {
@@ -893,8 +893,8 @@ namespace SydeLio
             {
                 ClearItems("HasBluetoothPermissions");
                 InstructionsItem = (IPermissions.Permission.RequiresLocationForBle ?
-                    Defaults.Default.SearchLocationPermissionDeniedInstruction :
-                    Defaults.Default.SearchBluetoothPermissionDeniedInstruction);
+                    Utils.Defaults.Default.SearchLocationPermissionDeniedInstruction :
+                    Utils.Defaults.Default.SearchBluetoothPermissionDeniedInstruction);
             }
             return estatus;
         }

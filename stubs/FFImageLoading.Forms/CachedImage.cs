@@ -44,7 +44,8 @@ namespace FFImageLoading.Forms
 
     public class CachedImage : View
     {
-        public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(ImageSource), typeof(CachedImage),
+        // Declared as object, so a bound string reaches Resolve as it is and goes through ImageSourceConverter.
+        public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(object), typeof(CachedImage),
             coerceValue: (b, v) => Resolve(v));
 
         public static readonly BindableProperty AspectProperty = BindableProperty.Create(nameof(Aspect), typeof(Aspect), typeof(CachedImage), Aspect.AspectFit);
@@ -65,11 +66,13 @@ namespace FFImageLoading.Forms
         [TypeConverter(typeof(ImageSourceConverter))]
         public ImageSource LoadingPlaceholder { get; set; }
 
-        // A bound string arrives as Forms' own image source; "resource://" ones become embedded resources.
-        private static object Resolve(object value) =>
-            value is UriImageSource u && u.Uri != null && EmbeddedResource.IsResourceUri(u.Uri.OriginalString)
-                ? new EmbeddedResourceImageSource(u.Uri.OriginalString)
-                : value;
+        private static object Resolve(object value) => value switch
+        {
+            string text => new ImageSourceConverter().ConvertFromInvariantString(text),
+            Uri uri => new ImageSourceConverter().ConvertFromInvariantString(uri.OriginalString),
+            UriImageSource u when u.Uri != null && EmbeddedResource.IsResourceUri(u.Uri.OriginalString) => new EmbeddedResourceImageSource(u.Uri.OriginalString),
+            _ => value as ImageSource,
+        };
     }
 }
 
@@ -78,12 +81,7 @@ namespace FFImageLoading.Forms.Platform
     public static class CachedImageRenderer
     {
         public static bool IsInitialized { get; private set; }
-        public static bool FastRenderer { get; private set; }
 
-        public static void Init(bool? enableFastRenderer)
-        {
-            FastRenderer = enableFastRenderer ?? false;
-            IsInitialized = true;
-        }
+        public static void Init(bool? enableFastRenderer = null) => IsInitialized = true;
     }
 }

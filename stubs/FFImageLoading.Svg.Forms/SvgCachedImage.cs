@@ -1,5 +1,5 @@
 // Stand-in for FFImageLoading.Svg.Forms (package Xamarin.FFImageLoading.Svg.Forms, not served here):
-// SvgCachedImage, a CachedImage of an SVG whose texts are replaced by ReplaceStringMap before drawing.
+// SvgCachedImage, a CachedImage of an SVG; ReplaceStringMap holds the texts to replace in the SVG.
 using System.Collections.Generic;
 using FFImageLoading.Forms;
 using Xamarin.Forms;

@@ -1,6 +1,7 @@
 // Stand-in for SkiaSharp.Views.Forms (not served here): SKCanvasView as a plain Xamarin.Forms View.
 // InvalidateSurface paints onto a real SkiaSharp raster surface of the view's size (its laid-out
-// size, else its size request) and raises PaintSurface; the last painted picture stays in Snapshot.
+// size, else its size request, in device pixels) and raises PaintSurface; the last painted picture
+// stays in Snapshot.
 using System;
 using SkiaSharp;
 using Xamarin.Forms;
@@ -28,8 +29,10 @@ namespace SkiaSharp.Views.Forms
 
         public void InvalidateSurface()
         {
-            int width = (int)Math.Round(Width > 0 ? Width : WidthRequest);
-            int height = (int)Math.Round(Height > 0 ? Height : HeightRequest);
+            // The surface has device pixels, as on a phone: the view's size times the screen's scaling factor.
+            double scale = PixelScale();
+            int width = (int)Math.Round((Width > 0 ? Width : WidthRequest) * scale);
+            int height = (int)Math.Round((Height > 0 ? Height : HeightRequest) * scale);
             if (width <= 0 || height <= 0)
             {
                 return;
@@ -42,6 +45,19 @@ namespace SkiaSharp.Views.Forms
                 var old = Snapshot;
                 Snapshot = surface.Snapshot();
                 old?.Dispose();
+            }
+        }
+
+        private static double PixelScale()
+        {
+            try
+            {
+                return Device.Info.ScalingFactor > 0 ? Device.Info.ScalingFactor : 1;
+            }
+            catch (InvalidOperationException)
+            {
+                // Forms.Init has not run (no screen): one pixel per unit.
+                return 1;
             }
         }
 

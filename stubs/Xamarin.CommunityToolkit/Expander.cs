@@ -7,7 +7,7 @@ namespace Xamarin.CommunityToolkit.UI.Views
     [ContentProperty(nameof(Content))]
     public class Expander : StackLayout
     {
-        public static readonly BindableProperty IsExpandedProperty = BindableProperty.Create(nameof(IsExpanded), typeof(bool), typeof(Expander), false, BindingMode.TwoWay,
+        public static readonly BindableProperty IsExpandedProperty = BindableProperty.Create(nameof(IsExpanded), typeof(bool), typeof(Expander), false,
             propertyChanged: (b, o, n) => ((Expander)b).UpdateContent());
 
         public static readonly BindableProperty HeaderProperty = BindableProperty.Create(nameof(Header), typeof(View), typeof(Expander),

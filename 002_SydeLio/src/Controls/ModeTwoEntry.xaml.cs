@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace SydeLio.Controls
 {
-    [XamlFilePath("Controls/ModeTwoEntry.xaml")]
     public partial class ModeTwoEntry : Grid
     {
         public static readonly BindableProperty LabelProperty =

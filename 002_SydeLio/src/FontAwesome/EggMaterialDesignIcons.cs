@@ -2,9 +2,9 @@ namespace FontAwesome
 {
 
     /// <summary>
-    /// EggMaterialDesignIcons Mapping
+    /// MaterialDesignIcons Mapping
     /// </summary>
-    internal static class EggMaterialDesignIcons
+    public static class MaterialDesignIcons
     {
         /// <summary>
         /// Each value is one Unicode code point from a supplementary private-use plane. The \U
@@ -17,5 +17,7 @@ namespace FontAwesome
         public const string DeleteZeroOutline = "\U000F0003";
 
         public const string SpeedometerResize = "\U000F0004";
+
+        public const string FileCertificate = "\U000F1186";
     }
 }

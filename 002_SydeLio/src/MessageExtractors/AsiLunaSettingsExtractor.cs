@@ -1,6 +1,5 @@
 using SydeLio.Models;
 using SydeLio.Utils.Frames;
-using SydeLio.Utils.RequestFactories;
 
 using static SydeLio.Utils.Extensions.Extension;
 
@@ -21,6 +20,20 @@ namespace SydeLio.MessageExtractors
             Data = Received.GetSlice(DataOffset, DataLength);
             // Multi-byte fields are decoded little-endian.
             IsLittleIndian = true;
+        }
+
+        /// <summary>
+        /// Where the bytes come from; the value is the data offset. A profile holds the cached
+        /// data frame, which has no header.
+        /// </summary>
+        public enum DataOrigin
+        {
+            Profile = 0
+        }
+
+        public AsiLunaSettingsExtractor(byte[] received, DataOrigin origin)
+            : this(received, (int)origin)
+        {
         }
 
         public AsiLunaSettingsModel Extract

@@ -1,5 +1,5 @@
 using SydeLio.Utils;
-using SydeLio.Utils.Enums;
+using static SydeLio.Utils.Enums;
 using SydeLio.Utils.FrameHelpers;
 using SydeLio.Utils.Frames;
 

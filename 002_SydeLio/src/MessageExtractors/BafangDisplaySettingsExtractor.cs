@@ -1,6 +1,6 @@
 using SydeLio.Models;
 using SydeLio.Utils;
-using SydeLio.Utils.Enums;
+using static SydeLio.Utils.Enums;
 using SydeLio.Utils.Extensions;
 using SydeLio.Utils.Frames;
 namespace SydeLio.MessageExtractors

@@ -6,6 +6,11 @@ namespace SydeLio.Models
     {
         public string DB_KEY => "DisplayColors";
 
+        public Color RoadMain { get; set; }
+        public Color RoadLight { get; set; }
+        public Color OffRoadMain { get; set; }
+        public Color OffRoadLight { get; set; }
+
         /// <summary>
         /// Each argument is a hex colour string that is parsed by Color.FromHex.
         /// </summary>

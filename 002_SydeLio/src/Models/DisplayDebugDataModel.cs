@@ -1,5 +1,4 @@
 using SydeLio.Models.CANBafang;
-using SydeLio.Models.CANBafang.Application;
 using SydeLio.Utils.Texts;
 using System;
 using System.Collections.Generic;

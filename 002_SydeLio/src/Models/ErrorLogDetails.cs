@@ -12,5 +12,6 @@ namespace SydeLio.Models
         /// </summary>
         public string ErrorCodeString => $"{ErrorCode} (0x{ErrorCode:X2})";
         public int Occurrences { get; set; }
+        public Xamarin.Forms.Color BgColor { get; set; }
     }
 }

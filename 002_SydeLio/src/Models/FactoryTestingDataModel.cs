@@ -4,6 +4,7 @@ using Xamarin.Forms.Internals;
 using SydeLio.ViewModels;
 using System.Text.Json.Serialization;
 using SydeLio.Utils.Definitions;
+using System.Collections.Generic;
 
 namespace SydeLio.Models
 {

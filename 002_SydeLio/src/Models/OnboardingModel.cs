@@ -24,7 +24,7 @@ namespace SydeLio.Models
         /// <summary>
         /// Using this overload always makes the button visible.
         /// </summary>
-        public OnboardingModel(string title, string content, string imageUrl, string btnText, string btnUrl) : this(title, content, imageUrl)
+        public OnboardingModel(string title, string content, string imageUrl, string btnText, string btnUrl = null) : this(title, content, imageUrl)
         {
             IsButtonVisible = true;
             ButtonText = btnText;

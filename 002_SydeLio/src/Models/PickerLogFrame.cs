@@ -1,4 +1,3 @@
-using SydeLio.Models.Requests;
 
 namespace SydeLio.Models
 {

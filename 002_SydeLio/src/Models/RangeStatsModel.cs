@@ -1,6 +1,6 @@
 using SydeLio.ModelsDB;
 using SydeLio.Utils;
-using SydeLio.Utils.Enums;
+using static SydeLio.Utils.Enums;
 using System;
 using System.Collections.Generic;
 

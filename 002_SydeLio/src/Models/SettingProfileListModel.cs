@@ -1,5 +1,5 @@
 using SydeLio.ModelsApi;
-using SydeLio.Utils.Enums;
+using static SydeLio.Utils.Enums;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

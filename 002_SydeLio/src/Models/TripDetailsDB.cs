@@ -1,4 +1,3 @@
-using SydeLio.Driver;
 using SydeLio.Utils;
 using SydeLio.Utils.Extensions;
 using Newtonsoft.Json;

@@ -1,4 +1,3 @@
-using SydeLio.Utils.GUI.Fonts;
 using Microcharts;
 using SQLite;
 using System;

@@ -3,6 +3,7 @@ using SydeLio.Languages;
 using SydeLio.MessageExtractors;
 using SydeLio.Models;
 using SydeLio.State;
+using SydeLio.Utils;
 using SydeLio.Utils.Extensions;
 using SydeLio.Views;
 using System.ComponentModel;

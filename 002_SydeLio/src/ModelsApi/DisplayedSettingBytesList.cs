@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SydeLio.Utils;
-using SydeLio.Views.Settings.ViewModels;
 
 namespace SydeLio.ModelsApi
 {

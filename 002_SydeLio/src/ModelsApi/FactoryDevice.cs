@@ -80,7 +80,7 @@ namespace SydeLio.ModelsApi
             this.error_code = model.ErrorCode;
             this.fw_version = model.FirmwareVersion;
             this.app_version = model.AppVersion;
-            this.app_os = string.Format("{0}", DeviceInfo.Platform);
+            this.app_os = string.Format("{0}", Xamarin.Essentials.DeviceInfo.Platform);
             // Invariant culture keeps the decimal point as '.' whatever the phone's locale, for
             // example 12.50 rather than 12,50.
             this.voltage_display = string.Format(CultureInfo.InvariantCulture, "{0:F2}", model.DisplayVoltage);

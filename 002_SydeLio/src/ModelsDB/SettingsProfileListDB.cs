@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using SQLite;
 
-namespace SydeLio.ModelsDB
+namespace SydeLio.Models
 {
     /// <summary>
     /// A local profile with an optional link to a server id. Settings is not stored in this table.

@@ -1,12 +1,11 @@
 using CommunityToolkit.Mvvm.Messaging;
-using SydeLio.Client;
 using SydeLio.MessageExtractors;
 using SydeLio.Messages;
 using SydeLio.Models;
 using SydeLio.Utils;
 using SydeLio.Utils.DBCaches;
 using SydeLio.Utils.Definitions;
-using SydeLio.Utils.Enums;
+using static SydeLio.Utils.Enums;
 using SydeLio.Utils.Extensions;
 using SydeLio.Utils.Texts;
 using SydeLio.ViewModels;
@@ -115,12 +114,12 @@ namespace SydeLio.Services
         {
             // The request is built only to check the frame before sending; SendOnce is given the
             // raw frameData, not this cloned request.
-            var request = RequestHelpers.RequestHelper.CloneRequest(Requests.Request.BafangDisplaySettingsId11Write, frameData, false);
+            var request = Utils.RequestHelpers.RequestHelper.CloneRequest(Utils.Requests.Request.BafangDisplaySettingsId11Write, frameData, false);
             var valid = new BafangDisplaySettingsExtractor(request.CommandCRC).IsValid;
             if (valid)
             {
                 Util.sendInfoLogMessage("Writing Bafang " + Text.ROAD + "/" + Text.OFFROAD + " settings to display");
-                MessageService.SendOnce(Requests.Request.BafangDisplaySettingsId11Write, frameData);
+                MessageService.SendOnce(Utils.Requests.Request.BafangDisplaySettingsId11Write, frameData);
             }
             else
             {
@@ -250,13 +249,13 @@ namespace SydeLio.Services
         {
             List<RequestModel> requestModels = new List<RequestModel>
             {
-                Requests.Request.BafangRequestsRead["Basic"].Clone(),
-                Requests.Request.BafangRequestsRead["Pedal"].Clone(),
-                Requests.Request.BafangRequestsRead["Throttle"].Clone()
+                Utils.Requests.Request.BafangRequestsRead["Basic"].Clone(),
+                Utils.Requests.Request.BafangRequestsRead["Pedal"].Clone(),
+                Utils.Requests.Request.BafangRequestsRead["Throttle"].Clone()
             };
             if (includeTorque)
             {
-                requestModels.Add(Requests.Request.BafangRequestsRead["TorqueSettings"].Clone());
+                requestModels.Add(Utils.Requests.Request.BafangRequestsRead["TorqueSettings"].Clone());
             }
             MessageService.SendBulkOnce(new RequestsBuffer
             {
@@ -272,7 +271,7 @@ namespace SydeLio.Services
             if (settingsNotAvailable == 0)
             {
                 Util.sendInfoLogMessage("Writing Bafang " + Text.EPAC + " settings to display");
-                MessageService.SendOnce(Requests.Request.BafangDisplayEpacId27Write, GetBafangDisplaySettingsFrameData(Text.EPAC));
+                MessageService.SendOnce(Utils.Requests.Request.BafangDisplayEpacId27Write, GetBafangDisplaySettingsFrameData(Text.EPAC));
             }
             else
             {
@@ -305,7 +304,7 @@ namespace SydeLio.Services
             // that profile's own expected response.
             foreach (var profile in MySettings.Default.BafangSettings[modeText])
             {
-                var passThroughFrame = FrameHelpers.FrameHelper.GetPassThroughFrame(profile.Value);
+                var passThroughFrame = Utils.FrameHelpers.FrameHelper.GetPassThroughFrame(profile.Value);
                 RequestModel requestModel = new RequestModel
                 {
                     Command = passThroughFrame,
@@ -338,7 +337,7 @@ namespace SydeLio.Services
                 // status message with RoadMode set.
                 if (FirmwareVersionUtils.IsFeatureCompatible("AppEventsFirmware"))
                 {
-                    switchMode = RequestHelpers.RequestHelper.CloneRequest(Requests.Request.AppEventSwitchMode, new byte[] { eventByte, 1 }, false);
+                    switchMode = Utils.RequestHelpers.RequestHelper.CloneRequest(Utils.Requests.Request.AppEventSwitchMode, new byte[] { eventByte, 1 }, false);
                 }
                 else
                 {

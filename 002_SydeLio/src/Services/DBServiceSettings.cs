@@ -4,7 +4,7 @@ using System.Linq;
 using SQLite;
 using SydeLio.Models;
 using SydeLio.Utils;
-using SydeLio.Utils.Enums;
+using static SydeLio.Utils.Enums;
 using SydeLio.Utils.Extensions;
 
 namespace SydeLio.Services

@@ -141,9 +141,9 @@ namespace SydeLio.Services
             return list.ToArray();
         }
 
-        public async Task<byte[]> GetBytesAsync(int numElements, int timeout_ms)
+        public async Task<byte[]> GetBytesAsync(int rxLength, int timeout_ms)
         {
-            return await Task.Run(() => GetBytes(numElements, timeout_ms));
+            return await Task.Run(() => GetBytes(rxLength, timeout_ms));
         }
 
         /// <summary>

@@ -4,7 +4,6 @@ using SydeLio.State;
 using SydeLio.Utils;
 using System;
 using System.Threading.Tasks;
-using SydeLio.Resources.Strings;
 
 namespace SydeLio.Services
 {

@@ -104,7 +104,7 @@ namespace SydeLio.Services
         /// Builds a log entry for one request/reply pair. For live data it also records timing and
         /// forwards the decoded vehicle, torque or battery data.
         /// </summary>
-        public static void SendLog(RequestModel request, RequestResult result, bool live, bool doLog = true)
+        public static void SendLog(RequestModel request, RequestResult result, bool live = false, bool doLog = true)
         {
             var writeBytes = request.CommandCRC;
             var msg = new LogMessage()

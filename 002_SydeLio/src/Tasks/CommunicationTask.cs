@@ -9,7 +9,7 @@ using SydeLio.Models;
 using SydeLio.Services;
 using SydeLio.Utils;
 using SydeLio.Utils.DBCaches;
-using SydeLio.Utils.Enums;
+using static SydeLio.Utils.Enums;
 using SydeLio.Utils.RequestHelpers;
 using SydeLio.Utils.Requests;
 using SydeLio.Utils.Texts;

@@ -6,8 +6,8 @@ namespace SydeLio.Utils
     /// </summary>
     public enum BgProcess
     {
-        Connection,
-        Communication,
-        Trip
+        ProcessConnection,
+        CommunicationProcess,
+        TripProcess
     }
 }

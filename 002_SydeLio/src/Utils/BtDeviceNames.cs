@@ -21,7 +21,7 @@ namespace SydeLio.Utils
         /// Every name accepted here must also have a case in GetUUIDs that returns the FE59 updater
         /// service. Otherwise the default display service would be used.
         /// </summary>
-        public static bool IsUpdater(string deviceName) =>
+        public static bool IsUpdater(this string deviceName) =>
             deviceName == SydeLioBL
             || deviceName == DispUpdV2
             || deviceName == DispUpdV3
@@ -37,7 +37,7 @@ namespace SydeLio.Utils
         /// This is a subset of IsUpdater. DispUpdV3, DispUpdC1R and DispUpdS1R are left out, so for
         /// them this returns false even though they are updaters.
         /// </summary>
-        public static bool IsUuid16Updater(string deviceName) =>
+        public static bool IsUuid16Updater(this string deviceName) =>
             deviceName == SydeLioBL
             || deviceName == DispUpdV2
             || deviceName == DispUpdV2R

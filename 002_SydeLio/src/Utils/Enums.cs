@@ -122,7 +122,10 @@ namespace SydeLio.Utils
             None = 5,
             Reserved = 6,
             WrongCode = 7,
-            TrialExpired = 8
+            TrialExpired = 8,
+            Error = 9,
+            Register = 10,
+            OutOfOrder = 11
         }
 
         public enum DashboardVersions

@@ -14,7 +14,7 @@ namespace SydeLio.Utils
 
         private static string GetFileName(this string filePath) => filePath.Split(new[] { '\\', '/' }).LastOrDefault();
 
-        public static void Debug(string message, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0)
+        public static void Debug(string message = "", [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0)
         {
             
         }

@@ -54,11 +54,11 @@ namespace SydeLio.Utils
     /// </summary>
     public enum SelectedMotorProtocol : byte
     {
-        Bafang = Enums.BikeProtocol.Bafang,
-        Shimano = Enums.BikeProtocol.BafangSwap,
-        BafangCAN = Enums.BikeProtocol.Asi,
-        BroseCAN = Enums.BikeProtocol.AsiSwap,
-        BroseCANnew = Enums.BikeProtocol.AsiLuna,
+        Bafang = (byte)Enums.BikeProtocol.Bafang,
+        Shimano = (byte)Enums.BikeProtocol.BafangSwap,
+        BafangCAN = (byte)Enums.BikeProtocol.Asi,
+        BroseCAN = (byte)Enums.BikeProtocol.AsiSwap,
+        BroseCANnew = (byte)Enums.BikeProtocol.AsiLuna,
     }
 
     /// <summary>

@@ -13,7 +13,6 @@ using SydeLio.Models;
 using SydeLio.Services;
 using SydeLio.Utils.DBCaches;
 using SydeLio.Utils.Extensions;
-using SydeLio.Utils.Frames;
 using SydeLio.Utils.RequestHelpers;
 using SydeLio.Utils.Requests;
 using SydeLio.Utils.Texts;
@@ -21,6 +20,7 @@ using SydeLio.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using static SydeLio.Utils.Enums;
+using Frame = SydeLio.Utils.Frames.Frame;
 
 namespace SydeLio.Utils
 {
@@ -38,9 +38,9 @@ namespace SydeLio.Utils
         /// <summary>
         /// Writes a line to the log file and sends it to the log screen as an info entry.
         /// </summary>
-        public static void sendInfoLogMessage(string message, [CallerMemberName] string memberName = "")
+        public static void sendInfoLogMessage(string message, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0)
         {
-            Log.Info(message, memberName);
+            Log.Info(message, memberName, sourceFilePath, sourceLineNumber);
             LogFile.WriteLogToFile($"{DateTime.UtcNow:yyyy-MM-ddTHH:mm:ss.fffzz} {message}");
             WeakReferenceMessenger.Default.Send(new LogMessage { Type = "InfoData", Info = message });
         }
@@ -62,7 +62,7 @@ namespace SydeLio.Utils
         /// <summary>
         /// "operation successfully" or, as a warning, "operation failed".
         /// </summary>
-        public static void ToastResult(this string operation, bool success, int duration = 2500)
+        public static void ToastResult(string operation, bool success, int duration = 2500)
         {
             Toast($"{operation} {OperationString(success)}", duration, !success);
         }
@@ -72,7 +72,7 @@ namespace SydeLio.Utils
             return success ? "successfully" : "failed";
         }
 
-        public static string BytesToHexString(byte[] bytes)
+        public static string BytesToHexString(this byte[] bytes)
         {
             return bytes.HexStr();
         }
@@ -166,7 +166,7 @@ namespace SydeLio.Utils
         /// Level shown on the display for a stored assist value, -1 when the value is not a level
         /// of the configured level type.
         /// </summary>
-        public static int GetDisplayLevel(int assistLevel)
+        public static int GetDisplayLevel(this int assistLevel)
         {
             return StaticUtils.GetDisplayedLevel(assistLevel);
         }

@@ -4,7 +4,7 @@ using SydeLio.ModelsApi;
 using SydeLio.Services;
 using SydeLio.Utils;
 using SydeLio.Utils.Definitions;
-using SydeLio.Utils.Enums;
+using static SydeLio.Utils.Enums;
 using SydeLio.Utils.Texts;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 using SydeLio.Models;
 using SydeLio.Utils;
-using SydeLio.Utils.Enums;
+using static SydeLio.Utils.Enums;
 using SydeLio.Utils.Texts;
 using System;
 using Xamarin.Essentials;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using SydeLio.Models;
 using SydeLio.Utils;
-using SydeLio.Utils.Enums;
+using static SydeLio.Utils.Enums;
 using CommunityToolkit.Mvvm.Messaging;
 using Xamarin.Forms;
 using static SydeLio.Utils.Definitions.Defs;

@@ -17,7 +17,6 @@ using Plugin.SimpleAudioPlayer;
 using Xamarin.Forms;
 using SydeLio.Tasks;
 using System.ComponentModel;
-using Itinero;
 using System.Collections;
 using SydeLio.Languages;
 using Acr.UserDialogs;

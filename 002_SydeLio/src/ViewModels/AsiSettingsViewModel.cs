@@ -14,7 +14,6 @@ using SydeLio.Services;
 using SydeLio.Utils.RequestHelpers;
 using SydeLio.Messages;
 using SydeLio.Utils.Texts;
-using SydeLio.Models.Bases;
 using Microcharts;
 using SQLite;
 using SkiaSharp;
@@ -170,7 +169,7 @@ namespace SydeLio.ViewModels
             var val = BitConverter.GetBytes(ushort.Parse(data.ThrottleMaxPower));
             // The ushort fields use BitConverter, so their byte order follows the platform's
             // endianness, which is little-endian on common devices.
-            var dataW = bytes.PutBytes(bytes.PutBytes(bytes.PutBytes(bytes, BitConverter.GetBytes(ushort.Parse(data.ThrottleMaxPower)), Frame.AsiSettings.ThrottleMaxPower.Offset), BitConverter.GetBytes(ushort.Parse(data.PasMaxPower)), Frame.AsiSettings.PasMaxPower.Offset), BitConverter.GetBytes(ushort.Parse(data.MotorCurrent)), Frame.AsiSettings.MotorCurrent.Offset);
+            var dataW = bytes.PutBytes(BitConverter.GetBytes(ushort.Parse(data.ThrottleMaxPower)), Frame.AsiSettings.ThrottleMaxPower.Offset).PutBytes(BitConverter.GetBytes(ushort.Parse(data.PasMaxPower)), Frame.AsiSettings.PasMaxPower.Offset).PutBytes(BitConverter.GetBytes(ushort.Parse(data.MotorCurrent)), Frame.AsiSettings.MotorCurrent.Offset);
 
             dataW[Frame.AsiSettings.RegenRatio.Offset] = byte.Parse(data.RegenRatio);
             dataW[Frame.AsiSettings.ThrottleMaxSpeed.Offset] = byte.Parse(data.ThrottleMaxSpeed);

@@ -143,7 +143,7 @@ namespace SydeLio.ViewModels
         public void StartLog()
         {
             UpdateCanLog();
-            Log.Debug($"Starting to log ble messages: {CanLog}");
+            Utils.Log.Debug($"Starting to log ble messages: {CanLog}");
         }
         
 

@@ -30,7 +30,7 @@ namespace SydeLio.ViewModels
         public ContentPage VoltageCalibrationChildPage => new VoltageCalibrationPage();
         public ContentPage UnlockPasswordChildPage => new UnlockPasswordEnablePage();
         public ContentPage DataSourcesChildPage => new DataSourcesPage();
-        public ContentPage DisplayColorSelectionChildPage => new DisplayColorSelectionPage(this);
+        public ContentPage DisplayColorSelectionChildPage => new DisplayColorSelectionPage(this, "RoadColor");
         /// <summary>
         /// Debug mode or no connection always show the option; otherwise it depends on the
         /// connected firmware supporting the feature.

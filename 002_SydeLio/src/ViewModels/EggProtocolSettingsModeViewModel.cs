@@ -4,6 +4,7 @@ using SydeLio.Utils;
 using SydeLio.Utils.Definitions;
 using SydeLio.Utils.Extensions;
 using SydeLio.Utils.Frames;
+using Frame = SydeLio.Utils.Frames.Frame;
 using SydeLio.Utils.Requests;
 using SydeLio.Utils.Texts;
 using Xamarin.Forms;

@@ -461,10 +461,10 @@ namespace SydeLio.ViewModels
         internal void SetModuleFunctions(FactoryModuleFunctionsModel functions) 
         {
             Model.FlashStatus = functions.FlashStatus ? 
-                FactoryTestingDataModel.DeviceModuleStatus.True : FactoryTestingDataModel.DeviceModuleStatus.False;
+                FactoryTestingDataModel.DeviceModuleStatus.OK : FactoryTestingDataModel.DeviceModuleStatus.Fail;
             
             Model.ExFlashStatus = functions.ExFlashStatus ? 
-                FactoryTestingDataModel.DeviceModuleStatus.True : FactoryTestingDataModel.DeviceModuleStatus.False;
+                FactoryTestingDataModel.DeviceModuleStatus.OK : FactoryTestingDataModel.DeviceModuleStatus.Fail;
 
             OnPropertyChanged(nameof(Model));
         }

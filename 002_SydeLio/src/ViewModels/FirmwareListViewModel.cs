@@ -247,7 +247,7 @@ namespace SydeLio.ViewModels
             // starts, so no early event is missed.
             FirmwareUpdateDfuEventManager.Instance.SubscribeToDfuNrfEvents(ProgressDialog, item);
 
-            DfuNrf dfuNrf = new DfuNrf(deferDisconnect: false);
+            DfuNrf dfuNrf = new DfuNrf();
             await dfuNrf.Start(DeviceToUpdate, firmwareFile, initFile);
 
             Log.Debug("Finished DFU...");

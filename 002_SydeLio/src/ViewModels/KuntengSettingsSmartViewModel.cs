@@ -19,8 +19,8 @@ namespace SydeLio.ViewModels
         /// Decodes both raw buffers from offset 0 and then delegates to the model-based
         /// constructor.
         /// </summary>
-        public KuntengSettingsSmartViewModel(byte[] dataRoad, byte[] dataOffRoad) :
-            this(new KuntengMotorExtractor(dataRoad, 0).Extract, new KuntengMotorExtractor(dataOffRoad, 0).Extract)
+        public KuntengSettingsSmartViewModel(byte[] road, byte[] offRoad) :
+            this(new KuntengMotorExtractor(road, 0).Extract, new KuntengMotorExtractor(offRoad, 0).Extract)
         {
         }
 

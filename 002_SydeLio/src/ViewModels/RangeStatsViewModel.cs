@@ -7,7 +7,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using SydeLio.Models;
 using SydeLio.ModelsDB;
 using SydeLio.Utils;
-using SydeLio.Utils.Enums;
+using static SydeLio.Utils.Enums;
 using SydeLio.Utils.Extensions;
 using SydeLio.Utils.Texts;
 using Microcharts;
@@ -149,7 +149,7 @@ namespace SydeLio.ViewModels
             // Stats for assist levels outside the configured levels array are dropped from the
             // chart.
             int[] levels = StaticUtils.GetLevelsArray();
-            List<RangeStatsDB> list = RangeStats.GetList(mac, mode);
+            IList<RangeStatsDB> list = RangeStats.GetList(mac, mode);
             foreach (RangeStatsDB stats in list)
             {
                 Util.sendInfoLogMessage(string.Format("{0}", stats), "InitEntries", "/Users/developer/proj/sydelioxamarin/SydeLio/SydeLio/ViewModels/RangeStatsViewModel.cs", 149);

@@ -1,12 +1,11 @@
 using Acr.UserDialogs;
 using SydeLio.Languages;
 using SydeLio.Models;
-using SydeLio.Models.Extensions;
 using SydeLio.Services;
 using SydeLio.State;
 using SydeLio.Utils;
 using SydeLio.Utils.Definitions;
-using SydeLio.Utils.Enums;
+using static SydeLio.Utils.Enums;
 using SydeLio.Views;
 using System;
 using System.Collections.Generic;

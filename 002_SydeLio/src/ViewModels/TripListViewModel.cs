@@ -2,8 +2,6 @@ using SydeLio.Languages;
 using SydeLio.Messages;
 using SydeLio.MessageExtractors;
 using SydeLio.Models;
-using SydeLio.Models.Requests;
-using SydeLio.Resx;
 using SydeLio.Services;
 using SydeLio.Utils;
 using SydeLio.Utils.Extensions;

@@ -29,8 +29,8 @@ namespace SydeLio.Views
         {
             InitializeComponent();
 
-            var lunaRoad = DBCache.Get(Texts.DBKey.ASI_LUNA_SETTINGS_ROAD);
-            var lunaOffRoad = DBCache.Get(Texts.DBKey.ASI_LUNA_SETTINGS_OFFROAD);
+            var lunaRoad = DBCache.Get(Utils.Texts.DBKey.ASI_LUNA_SETTINGS_ROAD);
+            var lunaOffRoad = DBCache.Get(Utils.Texts.DBKey.ASI_LUNA_SETTINGS_OFFROAD);
 
             // Cached values are used only when both modes are cached; if either is missing, both
             // modes fall back to defaults so the two never mix.
@@ -111,7 +111,7 @@ namespace SydeLio.Views
                 switch (message.Event)
                 {
                     case Events.AsiLunaSettingsRoadRead:
-                        var r1 = viewModel.ExtractFromRead(message, Texts.DBKey.ASI_LUNA_SETTINGS_ROAD);
+                        var r1 = viewModel.ExtractFromRead(message, Utils.Texts.DBKey.ASI_LUNA_SETTINGS_ROAD);
                         // A null result leaves the current road values in place.
                         if (r1 == null)
                             break;
@@ -119,7 +119,7 @@ namespace SydeLio.Views
                         break;
 
                     case Events.AsiLunaSettingsOffRoadRead:
-                        var r2 = viewModel.ExtractFromRead(message, Texts.DBKey.ASI_LUNA_SETTINGS_OFFROAD);
+                        var r2 = viewModel.ExtractFromRead(message, Utils.Texts.DBKey.ASI_LUNA_SETTINGS_OFFROAD);
                         // A null result leaves the current off-road values in place.
                         if (r2 == null)
                             break;
@@ -127,11 +127,11 @@ namespace SydeLio.Views
                         break;
 
                     case Events.AsiLunaSettingsRoadWrite:
-                        viewModel.WriteConfirmationReceived(message, viewModel.Road, Texts.DBKey.ASI_LUNA_SETTINGS_ROAD);
+                        viewModel.WriteConfirmationReceived(message, viewModel.Road, Utils.Texts.DBKey.ASI_LUNA_SETTINGS_ROAD);
                         break;
 
                     case Events.AsiLunaSettingsOffRoadWrite:
-                        viewModel.WriteConfirmationReceived(message, viewModel.OffRoad, Texts.DBKey.ASI_LUNA_SETTINGS_OFFROAD);
+                        viewModel.WriteConfirmationReceived(message, viewModel.OffRoad, Utils.Texts.DBKey.ASI_LUNA_SETTINGS_OFFROAD);
                         break;
 
                     case Events.UnsubscribeInBackground:

@@ -52,8 +52,8 @@ namespace SydeLio.Views
                 return;
             }
 
-            var roadBytes = DBCaches.DBCache.Get(Texts.DBKey.ASI_SETTINGS_ROAD);
-            var offRoadBytes = DBCaches.DBCache.Get(Texts.DBKey.ASI_SETTINGS_OFFROAD);
+            var roadBytes = Utils.DBCaches.DBCache.Get(Utils.Texts.DBKey.ASI_SETTINGS_ROAD);
+            var offRoadBytes = Utils.DBCaches.DBCache.Get(Utils.Texts.DBKey.ASI_SETTINGS_OFFROAD);
             // Both modes must be cached to use the cache. If either is missing, both fall back to
             // defaults, so cached and default values are never mixed.
             if (roadBytes == null || offRoadBytes == null)

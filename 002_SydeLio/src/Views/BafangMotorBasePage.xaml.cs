@@ -47,7 +47,7 @@ namespace SydeLio.Views
         }
         public string ModeText
         {
-            get { return IsOffRoad ? Texts.Text.OFFROAD : Texts.Text.ROAD; }
+            get { return IsOffRoad ? Utils.Texts.Text.OFFROAD : Utils.Texts.Text.ROAD; }
         }
 
         protected DisplayedSettingBytes _settingBytes;
@@ -145,7 +145,7 @@ namespace SydeLio.Views
         /// </summary>
         protected void SaveSettings(string modeText)
         {
-            var selectedViewModel = modeText == Texts.Text.OFFROAD ? _viewModelOffRoad : _viewModelRoad;
+            var selectedViewModel = modeText == Utils.Texts.Text.OFFROAD ? _viewModelOffRoad : _viewModelRoad;
             selectedViewModel.SaveSettings(modeText);
         }
 
@@ -169,8 +169,8 @@ namespace SydeLio.Views
             {
                 return;
             }
-            var roadInput = MySettings.Default.BafangSettings[Texts.Text.ROAD][TAG];
-            var offRoadInput = MySettings.Default.BafangSettings[Texts.Text.OFFROAD][TAG];
+            var roadInput = MySettings.Default.BafangSettings[Utils.Texts.Text.ROAD][TAG];
+            var offRoadInput = MySettings.Default.BafangSettings[Utils.Texts.Text.OFFROAD][TAG];
             Util.sendInfoLogMessage("Bafang" + TAG + " cache settings Road:" + Util.BytesToHexString(roadInput) + " - OffRoad" + Util.BytesToHexString(offRoadInput));
 
             if(roadInput != null)
@@ -230,7 +230,7 @@ namespace SydeLio.Views
                 ToggleModeProfiles();
                 return;
             }
-            var bafangsettings = Util.LoadBafangSettingsModes(new[] { Texts.Text.ROAD, Texts.Text.OFFROAD });
+            var bafangsettings = Util.LoadBafangSettingsModes(new[] { Utils.Texts.Text.ROAD, Utils.Texts.Text.OFFROAD });
             if (bafangsettings != 0)
             {
                 Util.BafangStatusPopUp(true);
@@ -239,7 +239,7 @@ namespace SydeLio.Views
 
             var modeselector = (Button)sender;
             // The button's text marks the target mode.
-            var isRoad = modeselector.Text ==  Texts.Text.ROAD;
+            var isRoad = modeselector.Text ==  Utils.Texts.Text.ROAD;
 
             Util.sendInfoLogMessage($"{"Bafang"}{TAG} modeselector_changed {modeselector.Text}  {isRoad}, {e.GetType()}");
 
@@ -333,14 +333,14 @@ namespace SydeLio.Views
         {
             // Byte 1 of the response is the status code. Unknown codes map to ERROR and show the
             // raw number, e.g. "ERROR - (5)"; other non-OK texts get " ERROR" appended.
-            var stringResult = Definitions.BafangDefinitions.BafangPagesErrorCodes[TAG].GetValueOrDefault(message.ReadBytes[1], Texts.Text.ERROR);
-            bool success = stringResult == Texts.Text.OK;
+            var stringResult = Utils.Definitions.BafangDefinitions.BafangPagesErrorCodes[TAG].GetValueOrDefault(message.ReadBytes[1], Utils.Texts.Text.ERROR);
+            bool success = stringResult == Utils.Texts.Text.OK;
 
-            if(!success && stringResult == Texts.Text.ERROR)
+            if(!success && stringResult == Utils.Texts.Text.ERROR)
             {
                 stringResult = $"{stringResult} - ({(int)message.ReadBytes[1]})";
             }else if(!success){
-                stringResult = $"{stringResult} {Texts.Text.ERROR}";
+                stringResult = $"{stringResult} {Utils.Texts.Text.ERROR}";
             }
             Util.Toast("Bafang " + TAG + " write " + stringResult, 2500, !success);
             
@@ -352,8 +352,8 @@ namespace SydeLio.Views
                 if(MySettings.Default.BafangSwitchMode == 0)
                 {
                     _viewModelOffRoad = GetViewModel(_viewModelRoad.getWriteFrame());
-                    SaveSettings(Texts.Text.ROAD);
-                    SaveSettings(Texts.Text.OFFROAD);
+                    SaveSettings(Utils.Texts.Text.ROAD);
+                    SaveSettings(Utils.Texts.Text.OFFROAD);
 
                 }else{
                     SaveSettings(ModeText);
@@ -373,19 +373,19 @@ namespace SydeLio.Views
                 // Fills both modes from the same read when switching is off or either cache entry
                 // is missing. Otherwise only the current mode's view model is replaced.
                 if(MySettings.Default.BafangSwitchMode == 0 ||
-                    MySettings.Default.BafangSettings[Texts.Text.ROAD][TAG] == null ||
-                    MySettings.Default.BafangSettings[Texts.Text.OFFROAD][TAG] == null)
+                    MySettings.Default.BafangSettings[Utils.Texts.Text.ROAD][TAG] == null ||
+                    MySettings.Default.BafangSettings[Utils.Texts.Text.OFFROAD][TAG] == null)
                 {
                     Util.sendInfoLogMessage("First time setup bafang basic");
                     _viewModelRoad = GetViewModel(extractor);
                     _viewModelOffRoad = GetViewModel(extractor);
-                    SaveSettings(Texts.Text.ROAD);
-                    SaveSettings(Texts.Text.OFFROAD);
+                    SaveSettings(Utils.Texts.Text.ROAD);
+                    SaveSettings(Utils.Texts.Text.OFFROAD);
                 }
                 else
                 {
                     var viewModelRead = GetViewModel(extractor);
-                    if(ModeText == Texts.Text.OFFROAD)
+                    if(ModeText == Utils.Texts.Text.OFFROAD)
                     {
                         _viewModelOffRoad = viewModelRead;
                     }else{

@@ -1,4 +1,5 @@
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using Acr.UserDialogs;
 using SydeLio.ViewModels;
 using System.Collections.Generic;
@@ -111,7 +112,7 @@ namespace SydeLio.Views
         {
             Util.sendInfoLogMessage("readBafang" + TAG + "Once");
 
-            MessageService.SendOnce(Requests.Request.BafangRequestsRead[TAG]);
+            MessageService.SendOnce(Utils.Requests.Request.BafangRequestsRead[TAG]);
         }
 
         protected void WriteButton_Pressed(object sender, System.EventArgs e)
@@ -173,7 +174,7 @@ namespace SydeLio.Views
             }
 
             // Live polling is requested again even when the read reply fails validation.
-            MessageService.SendOnce(RequestHelpers.RequestHelper.LiveRequest.Clone(null));
+            MessageService.SendOnce(Utils.RequestHelpers.RequestHelper.LiveRequest.Clone(null));
         }
 
         protected void SubscribeToMessages() {
@@ -216,7 +217,7 @@ namespace SydeLio.Views
                 new RequestModel {
                     // One write frame is sent in a pass-through wrapper. ReceiveLength 3 covers
                     // the status byte read at index 1.
-                    Command = FrameHelpers.FrameHelper.GetPassThroughFrame(new byte[][] { this._viewModel.GetWriteFrame() }),
+                    Command = Utils.FrameHelpers.FrameHelper.GetPassThroughFrame(new byte[][] { this._viewModel.GetWriteFrame() }),
                     ReceiveLength = 3,
                     MessageType = "Bafang"+TAG+"Write",
                     ReceiveTimeout = MySettings.COMMUNICATION_SETTINGS_RECEIVE_TIMEOUT

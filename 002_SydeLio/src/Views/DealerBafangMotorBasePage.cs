@@ -6,7 +6,7 @@ using SydeLio.Models;
 using SydeLio.Services;
 using SydeLio.Utils;
 using SydeLio.Utils.Definitions;
-using SydeLio.Utils.Enums;
+using static SydeLio.Utils.Enums;
 using SydeLio.Utils.FrameHelpers;
 using SydeLio.Utils.Requests;
 using SydeLio.Utils.Texts;

@@ -23,7 +23,7 @@ namespace SydeLio.Views
 			{
 				// Decoded before InitializeComponent, because Model raises no change notification
 				// for the bindings.
-				Model.FromBinaryFrame(HexBytes(bytes.value));
+				Model.FromBinaryFrame(bytes.value.HexBytes());
 			}
 			InitializeComponent();
 		}

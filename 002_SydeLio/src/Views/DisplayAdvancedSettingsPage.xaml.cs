@@ -13,6 +13,7 @@ using SydeLio.Services;
 using SydeLio.Utils;
 using SydeLio.Utils.Requests;
 using SydeLio.Utils.Frames;
+using Frame = SydeLio.Utils.Frames.Frame;
 
 namespace SydeLio.Views
 {

@@ -30,7 +30,7 @@ namespace SydeLio.Views
             
             // Offset 2 matches the read and write parsing below. With nothing usable cached, the
             // defaults fill the form.
-            DisplaySettingsFrameModel dispSettings = new DisplaySettingsExtractor(DBCache.Get(Texts.DBKey.DISPLAY_SETTINGS), 2).DisplaySettings ?? Definitions.Defs.DisplaySettingsDefault;
+            DisplaySettingsFrameModel dispSettings = new DisplaySettingsExtractor(DBCache.Get(Utils.Texts.DBKey.DISPLAY_SETTINGS), 2).DisplaySettings ?? Utils.Definitions.Defs.DisplaySettingsDefault;
 
             _viewModel = new DisplaySettingsViewModel(dispSettings, Navigation);
             BindingContext = _viewModel;
@@ -111,7 +111,7 @@ namespace SydeLio.Views
 
             var settExtractor = new DisplaySettingsExtractor(DisplaySettingsViewModel.LastWriteRequest.CommandCRC, 2);
             MySettings.Default.DisplaySettings = new DisplaySettingsModel(settExtractor.DisplaySettings);
-            DBCache.SaveSettings(Texts.DBKey.DISPLAY_SETTINGS, DisplaySettingsViewModel.LastWriteRequest.CommandCRC);
+            DBCache.SaveSettings(Utils.Texts.DBKey.DISPLAY_SETTINGS, DisplaySettingsViewModel.LastWriteRequest.CommandCRC);
 
             StoreSettings();
 
@@ -131,7 +131,7 @@ namespace SydeLio.Views
             // come before StoreSettings, which reads the selections from _viewModel.
             BindingContext = _viewModel = new DisplaySettingsViewModel(settExtractor, Navigation);
             MySettings.Default.DisplaySettings = new DisplaySettingsModel(settExtractor.DisplaySettings);
-            DBCache.SaveSettings(Texts.DBKey.DISPLAY_SETTINGS, message.ReadBytes);
+            DBCache.SaveSettings(Utils.Texts.DBKey.DISPLAY_SETTINGS, message.ReadBytes);
 
             StoreSettings();
         }

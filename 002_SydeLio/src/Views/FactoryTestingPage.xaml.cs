@@ -26,6 +26,7 @@ namespace SydeLio.Views
         public FactoryTestingPage(bool isModal)
         {
             InitializeComponent();
+            connectorTypes.ItemTemplate = CreateItemTemplate();
             _viewModel = new FactoryTestingViewModel(Navigation, isModal);
             BindingContext = _viewModel;
             Util.sendInfoLogMessage(TAG + " created");

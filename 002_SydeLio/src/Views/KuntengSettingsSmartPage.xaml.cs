@@ -21,7 +21,6 @@ using SydeLio.Utils.Requests;
 using SydeLio.Utils.Extensions;
 using SydeLio.ViewModels;
 using SydeLio.MessageExtractors;
-using SydeLio.Messages.PHTV8;
 
 namespace SydeLio.Views
 {

@@ -76,7 +76,7 @@ namespace SydeLio.Views
             // add.
             if (menuItems.Exists(x => x.Id == menuItemType))
                 return;
-            menuItems.Add(Defaults.Default.HomeMenuItems [menuItemType]);
+            menuItems.Add(Utils.Defaults.Default.HomeMenuItems [menuItemType]);
             // Resetting to null first forces the ListView to re-read the list, since a List<T>
             // raises no change notifications and reassigning the same instance would not refresh
             // it.
@@ -90,7 +90,7 @@ namespace SydeLio.Views
             Log.Debug ($"RemoveMenuItem {menuItemType}");
             // Removal relies on the list holding the very instance stored in HomeMenuItems, which
             // AddMenuItem always adds, so reference or default equality finds it.
-            menuItems.Remove (Defaults.Default.HomeMenuItems [menuItemType]);
+            menuItems.Remove (Utils.Defaults.Default.HomeMenuItems [menuItemType]);
             ListViewMenu.ItemsSource = null;
             ListViewMenu.ItemsSource = menuItems;
         }

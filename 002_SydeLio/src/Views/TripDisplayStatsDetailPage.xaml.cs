@@ -5,6 +5,7 @@ using SydeLio.Models;
 using SydeLio.Utils;
 using SydeLio.Utils.Definitions;
 using SydeLio.Utils.Frames;
+using Frame = SydeLio.Utils.Frames.Frame;
 using SydeLio.ViewModels;
 using System;
 using System.Globalization;
@@ -17,6 +18,7 @@ namespace SydeLio.Views
     TripDisplayStatsDetailsDB TripSummary;
     readonly TripDisplayStatsDetailViewModel _viewModel;
     Guid TAG_ID = Guid.NewGuid();
+    static string TAG = "TripDisplayStatsDetailPage";
 
     public TripDisplayStatsDetailPage(TripDisplayStatsDetailsDB tripSummary)
     {

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using SydeLio.ViewModels.Settings;
 using Xamarin.Essentials;
 using Xamarin.CommunityToolkit.Extensions;
 using Mapsui.Tiling;
@@ -64,16 +63,16 @@ namespace SydeLio.Utils.Extensions
         /// Writes into data in place and stops quietly at the end of the array, so extra bytes are
         /// dropped rather than the array growing.
         /// </summary>
-        public static byte[] PutBytes(this byte[] data, byte[] dataToAdd, int offset = 0)
+        public static byte[] PutBytes(this byte[] data, byte[] dataToAdd, int pos = 0)
         {
             foreach (var bs in dataToAdd)
             {
-                if (data.Length <= offset)
+                if (data.Length <= pos)
                 {
                     break;
                 }
-                data[offset] = bs;
-                offset++;
+                data[pos] = bs;
+                pos++;
             }
 
             return data;
@@ -242,5 +241,11 @@ namespace SydeLio.Utils.Extensions
                 yield return source.Skip(i).Take(size).ToList();
             }
         }
+
+        public static T[] ConcatArrays<T>(this T[][] arrays) => Extension.ConcatArrays(arrays);
+
+        public static byte[] SubArray(this byte[] data, int index, int length) => data.GetSlice(index, length);
+
+        public static void ToastResult(this string operation, bool success, int duration = 2500) => Util.ToastResult(operation, success, duration);
     }
 }

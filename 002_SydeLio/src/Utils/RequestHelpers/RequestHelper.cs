@@ -6,7 +6,6 @@ using SydeLio.Utils.Extensions;
 using SydeLio.Utils.FrameHelpers;
 using SydeLio.Utils.Helpers;
 using SydeLio.Utils.Requests;
-using SydeLio.Utils.Vehicles;
 
 namespace SydeLio.Utils.RequestHelpers
 {
@@ -46,7 +45,7 @@ namespace SydeLio.Utils.RequestHelpers
             }
         }
 
-        public static RequestModel CloneRequest(RequestModel requestModel, byte[] frameData, bool isForward = false)
+        public static RequestModel CloneRequest(this RequestModel requestModel, byte[] frameData, bool isForward = false)
         {
             byte[] frameRequest;
             // A forwarded frame is wrapped whole and the template's own command bytes are dropped;

@@ -17,6 +17,12 @@ namespace SydeLio.Utils.Requests
     /// </summary>
     public static class Request
     {
+        // Message names the dashboard compares with, the same values as in Events
+        public const string DisplayResetTrip = Events.DisplayResetTrip;
+        public const string SwitchModeSucessfully = Events.SwitchModeSucessfully;
+        public const string SwitchModeError = Events.SwitchModeError;
+        public const string UnsubscribeInBackground = Events.UnsubscribeInBackground;
+
         /// <summary>
         /// Used to control Bafang controller from display
         /// </summary>

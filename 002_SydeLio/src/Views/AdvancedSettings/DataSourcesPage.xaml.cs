@@ -7,6 +7,7 @@ using SydeLio.Utils;
 using SydeLio.Utils.Requests;
 using SydeLio.Utils.RequestHelpers;
 using SydeLio.Utils.Frames;
+using Frame = SydeLio.Utils.Frames.Frame;
 using SydeLio.Utils.DBCaches;
 using SydeLio.Utils.Texts;
 using Acr.UserDialogs;

@@ -28,6 +28,9 @@ namespace SydeLio.Views.AdvancedSettings
             set => SetValue(SelectedColorProperty, value);
         }
 
+        public Color MainColor { get; private set; }
+        public Color LightColor { get; private set; }
+
         public static readonly BindableProperty LabelProperty =
             BindableProperty.Create(
                 propertyName: "Label",

@@ -102,7 +102,7 @@ namespace SydeLio.Views.AdvancedSettings
 
             // The immobilizer entry is set before sendWriteSettings so that the write carries it.
             // The read that follows refreshes the display settings.
-            DisplaySettingsPage.PersistentPage._viewModel.SelectedImmobilizer = Definitions.Defs.ImmobilizerEntries[1];
+            DisplaySettingsPage.PersistentPage._viewModel.SelectedImmobilizer = Utils.Definitions.Defs.ImmobilizerEntries[1];
             DisplaySettingsPage.PersistentPage._viewModel.sendWriteSettings();
             DisplaySettingsPage.PersistentPage._viewModel.ExecuteReadBtnCommand();
         }
