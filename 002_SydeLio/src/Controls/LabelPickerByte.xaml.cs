@@ -22,11 +22,12 @@ namespace SydeLio.Controls
         public static readonly BindableProperty ItemsSourceProperty =
             BindableProperty.Create(nameof(ItemsSource), typeof(List<PickerByte>), typeof(LabelPickerByte), null, BindingMode.TwoWay);
         /// <summary>
-        /// OneWayToSource: the chosen PickerByte goes out to the owner; the picker's rows show each
-        /// item's Name through the XAML display binding.
+        /// TwoWay: the owner's current PickerByte is shown and the chosen one goes back out (with
+        /// OneWayToSource the unset null was pushed to the owner as soon as a binding applied); the
+        /// picker's rows show each item's Name through the XAML display binding.
         /// </summary>
         public static readonly BindableProperty SelectedItemProperty =
-            BindableProperty.Create(nameof(SelectedItem), typeof(PickerByte), typeof(LabelPickerByte), null, BindingMode.OneWayToSource);
+            BindableProperty.Create(nameof(SelectedItem), typeof(PickerByte), typeof(LabelPickerByte), null, BindingMode.TwoWay);
         
         public LabelPickerByte()
         {

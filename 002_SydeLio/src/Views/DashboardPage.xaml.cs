@@ -201,7 +201,7 @@ namespace SydeLio.Views
 
             // This sends the opposite of the current mode. The button text is only changed when
             // the controller replies with success, in OnAppEventSwitchMode.
-            AppStatusModel appStatusModel = new AppStatusModel { RoadMode = (byte)(App.OffRoadMode ? 0 : 1), MessageType = Request.AppEventSwitchMode };
+            AppStatusModel appStatusModel = new AppStatusModel { RoadMode = (byte)(App.OffRoadMode ? 0 : 1), MessageType = Events.AppEventSwitchMode };
             MessageService.SendOnce(appStatusModel.RequestModel);
         }
 
@@ -508,7 +508,7 @@ namespace SydeLio.Views
             });
             WeakReferenceMessenger.Default.Register<ByteArrayEventMessage>(this, async (r, m) =>
             {
-                if (m.Event == Request.DisplayResetTrip || m.Event == Request.AppEventSwitchMode)
+                if (m.Event == Request.DisplayResetTrip || m.Event == Events.AppEventSwitchMode)
                 {
                     Log.Debug($"{TAG} Received {m.Event} message with payload {Util.BytesToHexString(m.ReadBytes)} {TAG_ID}");
 
@@ -520,7 +520,7 @@ namespace SydeLio.Views
                         var val = m.ReadBytes[0] == 0;
                         Util.sendInfoLogMessage("Display ride reset " + Util.OperationString(val));
                         break;
-                    case Request.AppEventSwitchMode:
+                    case Events.AppEventSwitchMode:
                         OnAppEventSwitchMode(m);
                         break;
                 }

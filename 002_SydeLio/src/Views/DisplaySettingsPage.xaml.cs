@@ -63,7 +63,7 @@ namespace SydeLio.Views
 
             // If the cache has no usable settings, the extractor yields null and the defaults are
             // used instead.
-            string settingsBytes = DBCache.Get(DBKey.DISPLAY_SETTINGS);
+            byte[] settingsBytes = DBCache.Get(DBKey.DISPLAY_SETTINGS);
             DisplaySettingsExtractor extractor = new DisplaySettingsExtractor(settingsBytes);
 
             DisplaySettingsFrameModel frameModel = extractor.DisplaySettings ?? Defs.DisplaySettingsDefault;

@@ -100,7 +100,8 @@ namespace SydeLio.Launcher
             }
             catch (Exception e)
             {
-                output.AppendLine($"! {(e is TargetInvocationException t ? t.InnerException : e)}");
+                var error = e is TargetInvocationException t ? t.InnerException : e;
+                output.AppendLine(error is CommandError ? $"! {error.Message}" : $"! {error}");
             }
             if (command != "help" && command != "")
                 Settle();
@@ -135,12 +136,21 @@ namespace SydeLio.Launcher
                     return null;
                 case "answer":
                     return Answer(rest);
+                case "refresh":
+                    return OnMain(() =>
+                    {
+                        Draw();
+                        if (screen.Refresh == null)
+                            return "(nothing to refresh here)";
+                        screen.Refresh();
+                        return null;
+                    });
                 case "notification":
                     return OnMain(() => Notification(rest));
                 case "menu":
                     OnMain(() =>
                     {
-                        var flyout = Platform?.ShownPages.OfType<FlyoutPage>().FirstOrDefault() ?? throw new InvalidOperationException("This page has no menu");
+                        var flyout = Platform?.ShownPages.OfType<FlyoutPage>().FirstOrDefault() ?? throw new CommandError("This page has no menu");
                         flyout.IsPresented = true;
                         return null;
                     });
@@ -218,17 +228,17 @@ namespace SydeLio.Launcher
         {
             var targets = screen.Targets;
             if (int.TryParse(spec, out var n))
-                return n >= 1 && n <= targets.Count ? targets[n - 1] : throw new ArgumentException($"No {n} on the screen");
+                return n >= 1 && n <= targets.Count ? targets[n - 1] : throw new CommandError($"No {n} on the screen");
             static string Clean(string s) => s.EndsWith(" *") ? s.Substring(0, s.Length - 2) : s;
             return targets.FirstOrDefault(t => string.Equals(Clean(t.Text), spec, StringComparison.OrdinalIgnoreCase))
                 ?? targets.FirstOrDefault(t => t.Text.IndexOf(spec, StringComparison.OrdinalIgnoreCase) >= 0)
-                ?? throw new ArgumentException($"No \"{spec}\" on the screen");
+                ?? throw new CommandError($"No \"{spec}\" on the screen");
         }
 
         // Typing: the field gets the focus, the text changes, the keyboard's done key completes and leaves the field.
         static string Type(Element element, string value)
         {
-            var focus = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var focus = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             switch (element)
             {
                 case InputView input:
@@ -279,12 +289,12 @@ namespace SydeLio.Launcher
 
         static string Notification(string action)
         {
-            var notification = Notifications.GetActiveNotifications().LastOrDefault()?.Notification ?? throw new InvalidOperationException("No notification");
+            var notification = Notifications.GetActiveNotifications().LastOrDefault()?.Notification ?? throw new CommandError("No notification");
             if (action == "")
                 notification.ContentIntent?.Send();
             else
                 (notification.Actions.FirstOrDefault(a => string.Equals(a.Title, action, StringComparison.OrdinalIgnoreCase))
-                    ?? throw new ArgumentException($"The notification has no \"{action}\"")).ActionIntent.Send();
+                    ?? throw new CommandError($"The notification has no \"{action}\"")).ActionIntent.Send();
             return null;
         }
 
@@ -317,6 +327,11 @@ namespace SydeLio.Launcher
                     + (n.Actions.Length > 0 ? $" [{string.Join("] [", n.Actions.Select(a => a.Title))}]" : ""));
             }
             return output.ToString();
+        }
+
+        class CommandError : Exception
+        {
+            public CommandError(string message) : base(message) { }
         }
 
         // Dialog and toast texts (and crash reports) gathered until the next screen.

@@ -5,6 +5,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
+using System.Text;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
@@ -32,10 +34,14 @@ namespace SydeLio.Launcher
 
         public IReadOnlyList<Target> Targets => targets;
 
+        /// <summary>What pulling the list down does (the first refreshable list on screen), or null.</summary>
+        public Action Refresh { get; private set; }
+
         public string Render(Platform platform)
         {
             targets = new List<Target>();
             lines = new List<Func<string>>();
+            Refresh = null;
             var page = platform?.CurrentPage;
             if (page == null)
                 return "(no page)\n";
@@ -56,9 +62,9 @@ namespace SydeLio.Launcher
             foreach (var tabs in shown.OfType<MultiPage<Page>>())
                 foreach (var tab in tabs.Children)
                     Add("tab", tab.Title + (tab == tabs.CurrentPage ? " *" : ""), tab, () => tabs.CurrentPage = tab);
-            var toolbar = shown.SelectMany(p => p.ToolbarItems).Distinct().ToList();
+            var toolbar = (flyout != null && flyout.IsPresented ? new[] { page } : shown).SelectMany(p => p.ToolbarItems).Distinct().ToList();
             foreach (var item in toolbar)
-                Add("toolbar", item.Text, item, () => ((IMenuItemController)item).Activate(), !item.IsEnabled);
+                Add("toolbar", string.IsNullOrEmpty(item.Text) ? Describe(item.IconImageSource) : item.Text, item, () => ((IMenuItemController)item).Activate(), !item.IsEnabled);
             if (page is ContentPage content)
                 Visit(content.Content, null);
             return string.Concat(lines.Select(l => l() + "\n"));
@@ -80,11 +86,32 @@ namespace SydeLio.Launcher
             return target;
         }
 
-        static string LabelText(Label label)
+        static string LabelText(Label label) =>
+            Printable(label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text);
+
+        // Icon-font glyphs (private-use characters) by the names the app's FontAwesome classes give them.
+        static readonly Lazy<Dictionary<string, string>> glyphs = new Lazy<Dictionary<string, string>>(() =>
+            AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch { return new Type[0]; } })
+                .Where(t => t.Namespace == "FontAwesome")
+                .SelectMany(t => t.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => f.IsLiteral && f.FieldType == typeof(string)))
+                .GroupBy(f => (string)f.GetRawConstantValue()).ToDictionary(g => g.Key, g => g.First().Name));
+
+        static string Printable(string s)
         {
-            if (label.FormattedText != null)
-                return string.Concat(label.FormattedText.Spans.Select(s => s.Text));
-            return label.Text;
+            if (string.IsNullOrEmpty(s))
+                return s;
+            if (glyphs.Value.TryGetValue(s.Trim(), out var name))
+                return $"<{name}>";
+            var text = new StringBuilder();
+            for (int i = 0; i < s.Length; i++)
+            {
+                int code = s[i];
+                if (char.IsHighSurrogate(s[i]) && i + 1 < s.Length && char.IsLowSurrogate(s[i + 1]))
+                    code = char.ConvertToUtf32(s[i], s[++i]);
+                if (!(code >= 0xE000 && code <= 0xF8FF || code >= 0xF0000))
+                    text.Append(char.ConvertFromUtf32(code));
+            }
+            return text.ToString();
         }
 
         void Visit(Element element, Target row)
@@ -105,10 +132,10 @@ namespace SydeLio.Launcher
                     }
                     Add("label", labelText, label, Touch(label, row));
                     foreach (var span in label.FormattedText?.Spans.Where(s => s.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) ?? Enumerable.Empty<Span>())
-                        Add("link", span.Text, span, () => span.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(label));
+                        Add("link", Printable(span.Text), span, () => span.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(label));
                     break;
                 case Button button:
-                    Add("button", button.Text, button, () => ((IButtonController)button).SendClicked(), disabled);
+                    Add("button", Printable(button.Text), button, () => ((IButtonController)button).SendClicked(), disabled);
                     break;
                 case ImageButton imageButton:
                     Add("button", Describe(imageButton.Source), imageButton, () => ((IButtonController)imageButton).SendClicked(), disabled);
@@ -163,6 +190,8 @@ namespace SydeLio.Launcher
                 case RefreshView refresh:
                     if (refresh.IsRefreshing)
                         Line("(refreshing...)");
+                    else if (refresh.IsEnabled)
+                        Refresh ??= () => refresh.IsRefreshing = true;
                     Visit(refresh.Content, row);
                     break;
                 case SwipeView swipe:
@@ -245,6 +274,8 @@ namespace SydeLio.Launcher
             Visit(list.HeaderElement, null);
             if (list.IsRefreshing)
                 Line("(refreshing...)");
+            else if (list.IsPullToRefreshEnabled && list.RefreshAllowed)
+                Refresh ??= list.BeginRefresh;
             var templated = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
             var groups = list.IsGroupingEnabled ? Enumerable.Range(0, templated.Count).Select(g => (g, templated.GetGroup(g))).ToList() : new List<(int, ITemplatedItemsList<Cell>)> { (-1, templated) };
             int rows = 0;
@@ -398,7 +429,7 @@ namespace SydeLio.Launcher
         static string Describe(ImageSource source) => source switch
         {
             FileImageSource f => f.File,
-            FontImageSource f => f.Glyph,
+            FontImageSource f => Printable(f.Glyph),
             UriImageSource u => u.Uri?.ToString(),
             null => "",
             _ => source.GetType().Name

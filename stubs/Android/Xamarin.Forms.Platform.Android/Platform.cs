@@ -156,7 +156,11 @@ namespace Xamarin.Forms.Platform.Android
             shown.Clear();
             shown.AddRange(now);
             foreach (var page in added)
+            {
+                // As a renderer does once the page's native view exists: dialogs the page asked for can show now.
+                page.IsPlatformEnabled = true;
                 page.SendAppearing();
+            }
         }
 
         internal bool HandleBackPressed()

@@ -229,7 +229,7 @@ namespace SydeLio.Views.AdvancedSettings
             }
             else if (ColorText.Length >= 3)
             {
-                List<ColorData> colors = ColorPalette.Palette.Colors.FindAll(NameMatchesColorText);
+                List<ColorData> colors = Models.ColorPalette.Palette.Colors.FindAll(NameMatchesColorText);
                 AreColorSearchResultsVisible = true;
                 colorResults.Children.Clear();
                 // At most eight swatches are shown, in palette order.
