@@ -219,7 +219,9 @@ namespace SydeLio.Launcher
                         Add("image", element is Image image ? Describe(image.Source) : element.GetType().Name, element, Touch(element, row));
                     break;
                 case View view:
-                    Line($"({view.GetType().Name})");
+                    // Views drawn by other packages (maps, charts): their kind, and what is in them.
+                    if (!view.GetType().Name.Contains("Image"))
+                        Line($"({view.GetType().Name})");
                     foreach (var child in ((IElementController)view).LogicalChildren)
                         Visit(child, row);
                     break;
