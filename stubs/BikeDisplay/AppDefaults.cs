@@ -33,8 +33,7 @@ namespace BikeDisplay
 
         public static Dictionary<byte, byte[]> Registers()
         {
-            var road = BafangDefinitions.UnrestrictedMWRoadDefaults;
-            var offRoad = BafangDefinitions.UnrestrictedMWOffRoadDefaults;
+            var bafangMode = Extension.ConcatArrays(Request.bafangMotorBasicWriteExample1, Request.bafangMotorPedalWriteExample1, Request.bafangMotorThrottleWriteExample1);
             var registers = new Dictionary<byte, byte[]>
             {
                 { 0x29, Encoded(30, DisplaySettings) },
@@ -51,8 +50,9 @@ namespace BikeDisplay
                 { 0x34, Encoded(2, () => FrameHelper.GetAsiShortValue(AsiDefinitions.PasswordDefault.ToString())) },
                 { 0x42, EggProtocolDefinitions.RoadDefault.GetBytes() },
                 { 0x43, EggProtocolDefinitions.OffRoadDefault.GetBytes() },
-                { 0x11, Encoded(106, () => Extension.ConcatArrays(road["Basic"], road["Pedal"], road["Throttle"], offRoad["Basic"], offRoad["Pedal"], offRoad["Throttle"])) },
-                { 0x27, Encoded(53, () => Extension.ConcatArrays(Request.bafangMotorBasicWriteExample1, Request.bafangMotorPedalWriteExample1, Request.bafangMotorThrottleWriteExample1)) },
+                // Bafang display modes: road and off-road (0x11) and EPAC (0x27), each the basic, pedal and throttle write frames.
+                { 0x11, Encoded(106, () => Extension.ConcatArrays(bafangMode, bafangMode)) },
+                { 0x27, Encoded(53, () => bafangMode) },
                 { 0x44, Encoded(40, () => new CANBafangBasicSettingsModel().ToBinaryFrame()) },
                 { 0x46, Encoded(80, () => new CANBafangUnknownFramesModel().ToBinaryFrame()) },
                 { 0x47, Encoded(20, () => new Li2LiveModel().ToBinaryFrame()) },
@@ -163,19 +163,18 @@ namespace BikeDisplay
         static byte[] AssistLevelsMap(AssistLevelsMapModeViewModel mode) =>
             mode.Levels.Select(l => byte.Parse(l.Current)).Concat(mode.Levels.Select(l => byte.Parse(l.Speed))).ToArray();
 
-        /// <summary>Bafang UART blocks of the controller: the road profile of the display defaults, torque and version defaults.</summary>
+        /// <summary>Bafang UART blocks of the controller: the app's example settings frames, torque and version defaults.</summary>
         static Dictionary<byte, byte[]> BafangBlocks()
         {
-            var road = BafangDefinitions.UnrestrictedMWRoadDefaults;
             var version = BafangDefinitions.MotorVersionDefault;
             var versionText = version.Manufacturer.PadRight(4).Substring(0, 4) + version.Model.PadRight(4).Substring(0, 4)
                 + version.HwVersion.Replace(".", "").PadRight(2).Substring(0, 2) + version.FwVersion.Replace(".", "").PadRight(4).Substring(0, 4);
             return new Dictionary<byte, byte[]>
             {
                 { 0x51, Encoding.ASCII.GetBytes(versionText).Concat(new[] { version.Voltage, version.MaxCurrent }).ToArray() },
-                { 0x52, WriteFrameData(road["Basic"]) },
-                { 0x53, WriteFrameData(road["Pedal"]) },
-                { 0x54, WriteFrameData(road["Throttle"]) },
+                { 0x52, WriteFrameData(Request.bafangMotorBasicWriteExample1) },
+                { 0x53, WriteFrameData(Request.bafangMotorPedalWriteExample1) },
+                { 0x54, WriteFrameData(Request.bafangMotorThrottleWriteExample1) },
                 { 0x55, BafangDefinitions.BanfagTorqueBytes },
                 { 0x56, BafangDefinitions.BanfagTorqueLiveBytes },
             };

@@ -250,6 +250,13 @@ namespace BikeDisplay
                 case OldSettingsId:
                     registers[SettingsId] = data;
                     break;
+                case StatsId:
+                    if (data.Length >= 50)
+                    {
+                        Advance();
+                        LoadStats(data);
+                    }
+                    break;
                 default:
                     registers[id] = data;
                     break;

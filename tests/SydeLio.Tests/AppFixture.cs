@@ -1,0 +1,91 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using SydeLio.Launcher;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SydeLio.Tests
+{
+    /// <summary>
+    /// One phone for the whole run: a fresh data folder, the server replacement on a free loopback port, and the
+    /// app started by the launcher as the start command does; the onboarding is skipped. The app's state is
+    /// process-wide, so every test that drives the app sits in the "App" collection.
+    /// </summary>
+    public sealed partial class AppFixture : IDisposable
+    {
+        public static readonly string RepoRoot = FindRoot();
+        public readonly string DataDir = Directory.CreateTempSubdirectory("sydelio-phone-").FullName;
+        public readonly string ServerDataDir = Directory.CreateTempSubdirectory("sydelio-server-").FullName;
+        public readonly string ServerUrl;
+        public readonly CommandInterpreter Phone;
+        readonly Process server;
+
+        public AppFixture()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            ServerUrl = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
+            listener.Stop();
+            Environment.SetEnvironmentVariable("SYDELIO_DATA_DIR", DataDir);
+            Environment.SetEnvironmentVariable("SYDELIO_API_URL", ServerUrl);
+            Environment.SetEnvironmentVariable("SYDELIO_GRAPHHOPPER_URL", ServerUrl);
+            server = StartServer(ServerUrl, ServerDataDir);
+            Phone = CommandInterpreter.Start();
+            Do("tap Skip");
+        }
+
+        /// <summary>Runs one launcher command and returns what the screen shows then.</summary>
+        public string Do(string command) => Phone.Execute(command);
+
+        /// <summary>Goes back until the flyout's first page is on top.</summary>
+        public string Home()
+        {
+            string screen = Do("show");
+            for (int i = 0; i < 10 && !screen.Contains("[= menu]"); i++)
+                screen = Do("back");
+            return screen;
+        }
+
+        static Process StartServer(string url, string data)
+        {
+            var config = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name; // bin/<Configuration>/net10.0
+            var dll = Path.Combine(RepoRoot, "stubs", "SydeLioServer", "bin", config, "net10.0", "SydeLioServer.dll");
+            var process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {url} --data \"{data}\"")
+            {
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            });
+            process.OutputDataReceived += (s, e) => { };
+            process.ErrorDataReceived += (s, e) => { };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            using var http = new HttpClient();
+            for (var until = DateTime.UtcNow.AddSeconds(60); DateTime.UtcNow < until; Thread.Sleep(200))
+            {
+                try { http.GetAsync(url + "/api/1/geocode?q=x").Wait(); return process; }
+                catch (AggregateException) { if (process.HasExited) break; }
+            }
+            throw new InvalidOperationException("the server replacement did not start: " + dll);
+        }
+
+        static string FindRoot()
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (dir != null && !File.Exists(Path.Combine(dir.FullName, "SydeLio.sln")))
+                dir = dir.Parent;
+            return dir?.FullName ?? throw new DirectoryNotFoundException("SydeLio.sln");
+        }
+
+        public void Dispose()
+        {
+            if (!Phone.Closed)
+                Phone.Execute("quit");
+            try { server.Kill(true); } catch (InvalidOperationException) { }
+        }
+    }
+
+    [CollectionDefinition("App")]
+    public class AppCollection : ICollectionFixture<AppFixture> { }
+}
