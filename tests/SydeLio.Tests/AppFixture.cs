@@ -9,7 +9,7 @@ using Xunit;
 namespace SydeLio.Tests
 {
     /// <summary>
-    /// One phone for the whole run: a fresh data folder, the server replacement on a free loopback port, and the
+    /// One phone for the whole run: a fresh data folder, the server replacement on a free loopback port, the display stand-in in radio range, and the
     /// app started by the launcher as the start command does; the onboarding is skipped. The app's state is
     /// process-wide, so every test that drives the app sits in the "App" collection.
     /// </summary>
@@ -20,6 +20,7 @@ namespace SydeLio.Tests
         public readonly string ServerDataDir = Directory.CreateTempSubdirectory("sydelio-server-").FullName;
         public readonly string ServerUrl;
         public readonly CommandInterpreter Phone;
+        public readonly BikeDisplay.BikeDisplayStandIn Display = BikeDisplay.BikeDisplayStandIn.Register();
         readonly Process server;
 
         public AppFixture()
@@ -50,8 +51,11 @@ namespace SydeLio.Tests
 
         static Process StartServer(string url, string data)
         {
-            var config = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name; // bin/<Configuration>/net10.0
-            var dll = Path.Combine(RepoRoot, "stubs", "SydeLioServer", "bin", config, "net10.0", "SydeLioServer.dll");
+            // beside the tests in an --artifacts-path build (bin/<project>/<pivot>), else in the server's own bin/<Configuration>/net10.0
+            var here = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+            var dll = Path.Combine(here.Parent.Parent.FullName, "SydeLioServer", here.Name, "SydeLioServer.dll");
+            if (!File.Exists(dll))
+                dll = Path.Combine(RepoRoot, "stubs", "SydeLioServer", "bin", here.Parent.Name, "net10.0", "SydeLioServer.dll");
             var process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {url} --data \"{data}\"")
             {
                 RedirectStandardOutput = true,

@@ -12,6 +12,9 @@ namespace SydeLio.Launcher
             foreach (var name in new[] { "SYDELIO_API_URL", "SYDELIO_GRAPHHOPPER_URL" })
                 if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable(name)))
                     Environment.SetEnvironmentVariable(name, "http://127.0.0.1:5180");
+            // The e-bike display stand-in, in radio range (SYDELIO_DISPLAY=off leaves it out).
+            if (Environment.GetEnvironmentVariable("SYDELIO_DISPLAY") != "off")
+                BikeDisplay.BikeDisplayStandIn.Register();
             var phone = CommandInterpreter.Start();
             Console.Write(phone.Execute("show"));
             Console.WriteLine("(type help for the commands)");
