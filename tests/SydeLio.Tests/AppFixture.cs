@@ -32,9 +32,43 @@ namespace SydeLio.Tests
             Environment.SetEnvironmentVariable("SYDELIO_DATA_DIR", DataDir);
             Environment.SetEnvironmentVariable("SYDELIO_API_URL", ServerUrl);
             Environment.SetEnvironmentVariable("SYDELIO_GRAPHHOPPER_URL", ServerUrl);
+            AddServerUser(Tester, TesterPassword, AllPermissions);
             server = StartServer(ServerUrl, ServerDataDir);
             Phone = CommandInterpreter.Start();
             Do("tap Skip");
+        }
+
+        /// <summary>A user of the server's data with every permission the app checks but can_skip_activation.</summary>
+        public const string Tester = "tester", TesterPassword = "tester-pass-1";
+        public static readonly string[] AllPermissions =
+        {
+            "sydelio_api.add_settingsprofile", "sydelio_api.change_settingbytes", "sydelio_app.can_do_unlimited_support_reports",
+            "sydelio_app.can_do_unlimited_testing_ble_stats_models", "sydelio_app.can_import_ride", "sydelio_app.can_see_all_devices",
+            "sydelio_app.can_see_all_firmware_releases", "sydelio_app.can_see_all_protocol_pages", "sydelio_app.can_see_asi_advanced_btn",
+            "sydelio_app.can_see_asi_autotune", "sydelio_app.can_see_asi_parameters_list_page", "sydelio_app.can_see_bafang_dealer_pages",
+            "sydelio_app.can_see_customer_support_display_testing_btn", "sydelio_app.can_see_customer_support_page",
+            "sydelio_app.can_see_display_testing_page", "sydelio_app.can_see_firmware_versions_page", "sydelio_app.can_see_lock_password",
+            "sydelio_app.can_see_log_page", "sydelio_app.can_see_navigation", "sydelio_app.can_see_permissions_list",
+            "sydelio_app.can_see_profiles_debug_pages", "sydelio_app.can_see_saved_devices", "sydelio_app.can_see_sydelio_protocol_settings_page",
+        };
+
+        /// <summary>Adds a user record to the server's data (before it starts; the seed fills in the rest).</summary>
+        void AddServerUser(string name, string password, string[] permissions)
+        {
+            var file = Path.Combine(ServerDataDir, "users.json");
+            if (!File.Exists(file))
+                File.Copy(Path.Combine(RepoRoot, "stubs", "SydeLioServer", "seed", "users.json"), file);
+            var users = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(file),
+                documentOptions: new System.Text.Json.JsonDocumentOptions { CommentHandling = System.Text.Json.JsonCommentHandling.Skip }).AsArray();
+            var salt = Convert.ToHexString(System.Security.Cryptography.RandomNumberGenerator.GetBytes(16));
+            var hash = Convert.ToHexString(System.Security.Cryptography.Rfc2898DeriveBytes.Pbkdf2(password, Convert.FromHexString(salt), 100_000,
+                System.Security.Cryptography.HashAlgorithmName.SHA256, 32));
+            users.Add(new System.Text.Json.Nodes.JsonObject
+            {
+                ["username"] = name, ["email"] = name + "@example.com", ["salt"] = salt, ["hash"] = hash,
+                ["permissions"] = new System.Text.Json.Nodes.JsonArray(permissions.Select(p => (System.Text.Json.Nodes.JsonNode)p).ToArray()),
+            });
+            File.WriteAllText(file, users.ToJsonString());
         }
 
         /// <summary>Runs one launcher command and returns what the screen shows then.</summary>
