@@ -236,6 +236,8 @@ namespace SydeLio
 			string sourceSettings = System.IO.Path.Combine(dirPath, MySettings.DB_FILE_NAME_MACS);
 			// Initializes the SQLite provider, so it must run before either DB service is
 			// constructed.
+			// sqlite-net's SQLiteConnection sets its own plain provider when first touched; the cipher provider has to come after it
+			System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SQLite.SQLiteConnection).TypeHandle);
 			Batteries_V2.Init();
 			// A DB that is already open is kept, so calling SetupDb again only rebuilds a missing
 			// or failed one.

@@ -3,13 +3,13 @@ using Xunit;
 
 namespace SydeLio.Tests
 {
+    // Field lists are shown through the registration page (AccountTests); these are the replies the server replacement never gives.
     public class ApiFormatterTests
     {
         [Fact]
-        public void ApiErrorsAreListedPerFieldAndOtherRepliesPassUnchanged()
+        public void ValuesThatAreNoListGiveOnlyTheirNameAndOtherRepliesPassUnchanged()
         {
-            var text = ApiFormatter.FormatApiErrors("{\"email\":[\"taken\",\"invalid\"],\"detail\":\"x\"}");
-            Assert.Equal("email:\n\t- taken\n\t- invalid\n\ndetail:\n\n", text.Replace("\r", ""));
+            Assert.Equal("detail:\n\n", ApiFormatter.FormatApiErrors("{\"detail\":\"x\"}").Replace("\r", ""));
             Assert.Equal("Bad Gateway", ApiFormatter.FormatApiErrors("Bad Gateway"));
         }
     }

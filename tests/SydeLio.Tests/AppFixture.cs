@@ -20,7 +20,7 @@ namespace SydeLio.Tests
         public readonly string ServerDataDir = Directory.CreateTempSubdirectory("sydelio-server-").FullName;
         public readonly string ServerUrl;
         public readonly CommandInterpreter Phone;
-        public readonly BikeDisplay.BikeDisplayStandIn Display = BikeDisplay.BikeDisplayStandIn.Register();
+        public readonly BikeDisplay.BikeDisplayStandIn Display;
         readonly Process server;
 
         public AppFixture()
@@ -32,6 +32,7 @@ namespace SydeLio.Tests
             Environment.SetEnvironmentVariable("SYDELIO_DATA_DIR", DataDir);
             Environment.SetEnvironmentVariable("SYDELIO_API_URL", ServerUrl);
             Environment.SetEnvironmentVariable("SYDELIO_GRAPHHOPPER_URL", ServerUrl);
+            Display = BikeDisplay.BikeDisplayStandIn.Register();
             AddServerUser(Tester, TesterPassword, AllPermissions);
             server = StartServer(ServerUrl, ServerDataDir);
             Phone = CommandInterpreter.Start();
@@ -74,13 +75,16 @@ namespace SydeLio.Tests
         /// <summary>Runs one launcher command and returns what the screen shows then.</summary>
         public string Do(string command) => Phone.Execute(command);
 
-        /// <summary>Goes back until the flyout's first page is on top.</summary>
+        /// <summary>Goes back to the flyout's pages and opens the device search (its first page).</summary>
         public string Home()
         {
             string screen = Do("show");
             for (int i = 0; i < 10 && !screen.Contains("[= menu]"); i++)
                 screen = Do("back");
-            return screen;
+            if (!screen.Contains("== Search device =="))
+                screen = Do("menu Search");
+            // choosing the page already shown leaves the menu open
+            return screen.Contains("[menu open]") ? Do("back") : screen;
         }
 
         static Process StartServer(string url, string data)
@@ -108,12 +112,12 @@ namespace SydeLio.Tests
             throw new InvalidOperationException("the server replacement did not start: " + dll);
         }
 
-        static string FindRoot()
+        static string FindRoot([System.Runtime.CompilerServices.CallerFilePath] string source = "")
         {
             var dir = new DirectoryInfo(AppContext.BaseDirectory);
             while (dir != null && !File.Exists(Path.Combine(dir.FullName, "SydeLio.sln")))
                 dir = dir.Parent;
-            return dir?.FullName ?? throw new DirectoryNotFoundException("SydeLio.sln");
+            return dir?.FullName ?? Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source), "..", "..")); // an --artifacts-path build
         }
 
         public void Dispose()

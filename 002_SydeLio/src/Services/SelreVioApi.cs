@@ -373,7 +373,7 @@ namespace SydeLio.Services
                     return false;
                 }
 
-                result.Content.ReadAsFileAsync(fileFullPathDestination, overwrite);
+                await result.Content.ReadAsFileAsync(fileFullPathDestination, overwrite);
                 Log.Debug("File saved to: " + fileFullPathDestination);
             }
             catch (Exception e)

@@ -189,6 +189,8 @@ namespace SydeLio.ViewModels
                     // raises the change.
                     Device.BeginInvokeOnMainThread(async () =>
                     {
+                        // stored first: the tracking start the granted request sends checks this setting
+                        MySettings.Default.LocationTracking = true;
                         SetCheckLocation(await Permission.TryEnableLocationPermission());
                     });
                 }

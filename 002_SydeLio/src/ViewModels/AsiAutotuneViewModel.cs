@@ -82,12 +82,12 @@ namespace SydeLio.ViewModels
 				var tcs = new TaskCompletionSource<bool>();
 				var b = new RequestsBuffer(new[]
 				{
-					RequestHelper.CloneRequest(Request.ForwardAsiWrite, AsiFrameBuilder.BuildMessageWrite((ushort) 71, _staticTestModel.RatedMotorCurrent)),
-					RequestHelper.CloneRequest(Request.ForwardAsiWrite, AsiFrameBuilder.BuildMessageWrite((ushort) 72, _staticTestModel.RatedMotorRPM)),
-					RequestHelper.CloneRequest(Request.ForwardAsiWrite, AsiFrameBuilder.BuildMessageWrite((ushort) 74, _staticTestModel.Ls)),
-					RequestHelper.CloneRequest(Request.ForwardAsiWrite, AsiFrameBuilder.BuildMessageWrite((ushort) 75, _staticTestModel.Rs)),
-					RequestHelper.CloneRequest(Request.ForwardAsiWrite, AsiFrameBuilder.BuildMessageWrite((ushort) 78, _staticTestModel.MotorPolePairs)),
-					RequestHelper.CloneRequest(Request.ForwardAsiWrite, AsiFrameBuilder.BuildMessageWrite((ushort) 226, _staticTestModel.GearRatio)),
+					RequestHelper.CloneRequest(Request.ForwardAsiWrite, AsiFrameBuilder.BuildMessageWrite((ushort) 71, _staticTestModel.RatedMotorCurrent), true),
+					RequestHelper.CloneRequest(Request.ForwardAsiWrite, AsiFrameBuilder.BuildMessageWrite((ushort) 72, _staticTestModel.RatedMotorRPM), true),
+					RequestHelper.CloneRequest(Request.ForwardAsiWrite, AsiFrameBuilder.BuildMessageWrite((ushort) 74, _staticTestModel.Ls), true),
+					RequestHelper.CloneRequest(Request.ForwardAsiWrite, AsiFrameBuilder.BuildMessageWrite((ushort) 75, _staticTestModel.Rs), true),
+					RequestHelper.CloneRequest(Request.ForwardAsiWrite, AsiFrameBuilder.BuildMessageWrite((ushort) 78, _staticTestModel.MotorPolePairs), true),
+					RequestHelper.CloneRequest(Request.ForwardAsiWrite, AsiFrameBuilder.BuildMessageWrite((ushort) 226, _staticTestModel.GearRatio), true),
 				});
 				b.LoadingMessage = "Writing static params...";
 				b.RetriesNumber = 3;
@@ -138,8 +138,8 @@ namespace SydeLio.ViewModels
 				}
 				var b = new RequestsBuffer(new[]
 				{
-					RequestHelper.CloneRequest(Request.ForwardAsiWrite, AsiFrameBuilder.BuildMessageWrite((ushort) 127, _motorFeatures)),
-					RequestHelper.CloneRequest(Request.ForwardAsiWrite, AsiFrameBuilder.BuildMessageWrite((ushort) 79, data)),
+					RequestHelper.CloneRequest(Request.ForwardAsiWrite, AsiFrameBuilder.BuildMessageWrite((ushort) 127, _motorFeatures), true),
+					RequestHelper.CloneRequest(Request.ForwardAsiWrite, AsiFrameBuilder.BuildMessageWrite((ushort) 79, data), true),
 				});
 				b.LoadingMessage = "Writing spinning params...";
 				b.RetriesNumber = 3;
@@ -192,8 +192,8 @@ namespace SydeLio.ViewModels
 			// Register 226 is read separately because it lies outside the 71..78 block.
 			byte[] w = AsiFrameBuilder.BuildMessageRead((ushort) 226, 1);
 			RequestsBuffer b = new RequestsBuffer(new[] {
-				RequestHelper.CloneRequest(Request.ForwardAsiRead, c),
-				RequestHelper.CloneRequest(Request.ForwardAsiRead, w)
+				RequestHelper.CloneRequest(Request.ForwardAsiRead, c, true),
+				RequestHelper.CloneRequest(Request.ForwardAsiRead, w, true)
 			});
 			b.LoadingMessage = "Reading static params...";
 			b.RetriesNumber = 3;
@@ -240,8 +240,8 @@ namespace SydeLio.ViewModels
 			byte[] c = AsiFrameBuilder.BuildMessageRead((ushort) 79, (ushort) 9);
 			byte[] f = AsiFrameBuilder.BuildMessageRead((ushort) 127, (ushort) 1);
 			RequestsBuffer b = new RequestsBuffer(new[] {
-				RequestHelper.CloneRequest(Request.ForwardAsiRead, c),
-				RequestHelper.CloneRequest(Request.ForwardAsiRead, f)
+				RequestHelper.CloneRequest(Request.ForwardAsiRead, c, true),
+				RequestHelper.CloneRequest(Request.ForwardAsiRead, f, true)
 			});
 			b.LoadingMessage = "Reading spinning params...";
 			b.RetriesNumber = 3;
@@ -374,7 +374,7 @@ namespace SydeLio.ViewModels
 			{
 				MessageService.SendOnce(Request.ForwardAsiPasswordLunaWrite);
 			}
-			MessageService.SendOnce(RequestHelper.CloneRequest(Request.ForwardAsiWrite, a));
+			MessageService.SendOnce(RequestHelper.CloneRequest(Request.ForwardAsiWrite, a, true));
 		}
 		private void PerformStopStaticTest()
 		{
@@ -385,13 +385,13 @@ namespace SydeLio.ViewModels
 			{
 				MessageService.SendOnce(Request.ForwardAsiPasswordLunaWrite);
 			}
-			MessageService.SendOnce(RequestHelper.CloneRequest(Request.ForwardAsiWrite, a));
+			MessageService.SendOnce(RequestHelper.CloneRequest(Request.ForwardAsiWrite, a, true));
 
 			// The stop command is queued before this read so that the results are collected after
 			// the test has ended.
 			a = AsiFrameBuilder.BuildMessageRead((ushort) 425, 38);
 			RequestsBuffer b = new RequestsBuffer(new[] {
-				RequestHelper.CloneRequest(Request.ForwardAsiRead, a)
+				RequestHelper.CloneRequest(Request.ForwardAsiRead, a, true)
 			});
 			b.LoadingMessage = "Reading static autotune params...";
 			b.RetriesNumber = 3;
@@ -427,7 +427,7 @@ namespace SydeLio.ViewModels
 			{
 				MessageService.SendOnce(Request.ForwardAsiPasswordLunaWrite);
 			}
-			MessageService.SendOnce(RequestHelper.CloneRequest(Request.ForwardAsiWrite, a));
+			MessageService.SendOnce(RequestHelper.CloneRequest(Request.ForwardAsiWrite, a, true));
 		}
 
 		private void PerformStopSpinningTest()
@@ -439,13 +439,13 @@ namespace SydeLio.ViewModels
 			{
 				MessageService.SendOnce(Request.ForwardAsiPasswordLunaWrite);
 			}
-			MessageService.SendOnce(RequestHelper.CloneRequest(Request.ForwardAsiWrite, a));
+			MessageService.SendOnce(RequestHelper.CloneRequest(Request.ForwardAsiWrite, a, true));
 
 			// Register 440+k is at offset 3+2k. The 21 registers cover the offset at 440, the hall
 			// entries at 441..448, and the rest of the block.
 			a = AsiFrameBuilder.BuildMessageRead((ushort) 440, 21);
 			RequestsBuffer b = new RequestsBuffer(new[] {
-				RequestHelper.CloneRequest(Request.ForwardAsiRead, a)
+				RequestHelper.CloneRequest(Request.ForwardAsiRead, a, true)
 			});
 			b.LoadingMessage = "Reading spinning autotune params...";
 			b.RetriesNumber = 3;

@@ -106,7 +106,7 @@ namespace SydeLio.Launcher
             if (command != "help" && command != "")
                 Settle();
             output.Append(messages.Take());
-            output.Append(Closed ? "(the app is closed)\n" : ActivityThread.RunOnMainThread(Draw));
+            output.Append(Closed ? $"(the app is closed{string.Concat(ActivityThread.RunningServices.Select(s => $"; {s.GetType().Name} still runs"))})\n" : ActivityThread.RunOnMainThread(Draw));
             return output.ToString();
         }
 
@@ -160,7 +160,7 @@ namespace SydeLio.Launcher
                     ActivityThread.RunOnMainThread(Draw);
                     return Run("tap", rest);
             }
-            var (target, value) = Split(rest);
+            var (target, value) = command == "tap" || command == "toggle" ? (rest.Trim('"'), "") : Split(rest);
             return OnMain(() =>
             {
                 var screenNow = screen.Targets.Count == 0 ? Draw() : null;
@@ -255,6 +255,10 @@ namespace SydeLio.Launcher
                 case EntryCell cell:
                     cell.Text = value;
                     cell.SendCompleted();
+                    return null;
+                case dotMorten.Xamarin.Forms.AutoSuggestBox suggest:
+                    suggest.TypeText(value);
+                    suggest.SubmitQuery();
                     return null;
             }
             return "(nothing to type into there)";

@@ -27,7 +27,7 @@ namespace SydeLio.Launcher
 
     public class Screen
     {
-        readonly Dictionary<ItemsView, Dictionary<object, View>> itemViews = new Dictionary<ItemsView, Dictionary<object, View>>();
+        readonly Dictionary<ItemsView, (object Source, Dictionary<object, View> Views)> itemViews = new Dictionary<ItemsView, (object, Dictionary<object, View>)>();
         List<Target> targets = new List<Target>();
         List<Func<string>> lines;
         int depth;
@@ -89,12 +89,20 @@ namespace SydeLio.Launcher
         static string LabelText(Label label) =>
             Printable(label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text);
 
-        // Icon-font glyphs (private-use characters) by the names the app's FontAwesome classes give them.
+        // Icon-font glyphs (private-use characters) by the names the app's FontAwesome and Material Design classes give them.
         static readonly Lazy<Dictionary<string, string>> glyphs = new Lazy<Dictionary<string, string>>(() =>
             AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch { return new Type[0]; } })
-                .Where(t => t.Namespace == "FontAwesome")
+                .Where(t => t.Namespace == "FontAwesome" || t.Name == "DefsMaterialDesign")
                 .SelectMany(t => t.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => f.IsLiteral && f.FieldType == typeof(string)))
                 .GroupBy(f => (string)f.GetRawConstantValue()).ToDictionary(g => g.Key, g => g.First().Name));
+
+        // A finger on a button: down (Pressed), up (Released), then Clicked, as the Android renderer reports them.
+        static void Press(IButtonController button)
+        {
+            button.SendPressed();
+            button.SendReleased();
+            button.SendClicked();
+        }
 
         static string Printable(string s)
         {
@@ -135,10 +143,10 @@ namespace SydeLio.Launcher
                         Add("link", Printable(span.Text), span, () => span.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(label));
                     break;
                 case Button button:
-                    Add("button", Printable(button.Text), button, () => ((IButtonController)button).SendClicked(), disabled);
+                    Add("button", Printable(button.Text), button, () => Press(button), disabled);
                     break;
                 case ImageButton imageButton:
-                    Add("button", Describe(imageButton.Source), imageButton, () => ((IButtonController)imageButton).SendClicked(), disabled);
+                    Add("button", Describe(imageButton.Source), imageButton, () => Press(imageButton), disabled);
                     break;
                 case Entry entry:
                     Add("entry", entry.Placeholder, entry, null, disabled, Quote(entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? new string('*', entry.Text.Length) : entry.Text));
@@ -191,7 +199,7 @@ namespace SydeLio.Launcher
                     if (refresh.IsRefreshing)
                         Line("(refreshing...)");
                     else if (refresh.IsEnabled)
-                        Refresh ??= () => refresh.IsRefreshing = true;
+                        Refresh ??= () => ((IElementController)refresh).SetValueFromRenderer(RefreshView.IsRefreshingProperty, true); // as the pull does: keeps the page's binding
                     Visit(refresh.Content, row);
                     break;
                 case SwipeView swipe:
@@ -217,6 +225,10 @@ namespace SydeLio.Launcher
                 case Xamarin.Forms.Shapes.Shape _:
                     if (Gesture(element) != null)
                         Add("image", element is Image image ? Describe(image.Source) : element.GetType().Name, element, Touch(element, row));
+                    break;
+                case dotMorten.Xamarin.Forms.AutoSuggestBox suggest:
+                    Add("suggest", suggest.PlaceholderText, suggest, null, disabled, Quote(suggest.Text)
+                        + (suggest.ItemsSource?.Count > 0 ? $"  {{{string.Join(" | ", suggest.ItemsSource.Cast<object>())}}}" : ""));
                     break;
                 case View view:
                     // Views drawn by other packages (maps, charts): their kind, and what is in them.
@@ -408,8 +420,14 @@ namespace SydeLio.Launcher
                 return null;
             if (item is View ready)
                 return ready;
-            if (!itemViews.TryGetValue(items, out var views))
-                itemViews[items] = views = new Dictionary<object, View>();
+            // a new ItemsSource gets new views, as the renderer makes a new adapter for it
+            if (!itemViews.TryGetValue(items, out var cached) || cached.Source != items.ItemsSource)
+            {
+                foreach (var old in cached.Views?.Values ?? Enumerable.Empty<View>())
+                    items.RemoveLogicalChild(old);
+                itemViews[items] = cached = (items.ItemsSource, new Dictionary<object, View>());
+            }
+            var views = cached.Views;
             if (views.TryGetValue(key, out var view))
                 return view;
             if (template is DataTemplateSelector selector)

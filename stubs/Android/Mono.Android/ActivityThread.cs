@@ -99,6 +99,8 @@ namespace Android.App
         /// <summary>What the home screen's icon does: launches the app's activity with a launcher intent.</summary>
         public static void LaunchApp(Type activityType)
         {
+            // as on the phone, the app's MyDocuments/Personal folder is its files dir (.NET on Linux reads XDG_DOCUMENTS_DIR)
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", DataDir("files").AbsolutePath);
             var intent = new Intent(Application.Context, activityType).SetAction(Intent.ActionMain);
             StartActivity(intent);
         }

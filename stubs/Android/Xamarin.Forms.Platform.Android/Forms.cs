@@ -46,6 +46,7 @@ namespace Xamarin.Forms
                 DependencyService.Register<ISystemResourcesProvider, ResourcesProvider>();
                 DependencyService.Register<IDeserializer, Deserializer>();
                 // Like the real platform (which has no renderers here): effects, fonts and [assembly: Dependency] of the loaded assemblies.
+                Assembly.Load("Xamarin.Forms.Xaml"); // its ResourcesLoader loads the resource dictionaries that have no class
                 Registrar.RegisterAll(new[] { typeof(ExportFontAttribute) });
             }
             Device.SetIdiom(TargetIdiom.Phone);

@@ -169,8 +169,8 @@ namespace SydeLio.Utils.FrameHelpers
         }
 
         /// <summary>
-        /// Big-endian by default. Passing forceBigIndian true skips the swap, so the bytes stay in
-        /// host order, which is little-endian on common devices.
+        /// Host order by default, which is little-endian on common devices, as the display's fields
+        /// are. Passing forceBigIndian true swaps the bytes to big-endian there.
         /// </summary>
         public static byte[] GetUShortBytes(ushort value, bool forceBigIndian = false)
         {
@@ -178,7 +178,7 @@ namespace SydeLio.Utils.FrameHelpers
 
             var bytes = BitConverter.GetBytes(value);
 
-            if (!forceBigIndian && BitConverter.IsLittleEndian)
+            if (forceBigIndian && BitConverter.IsLittleEndian)
                 Array.Reverse(bytes);
 
             dataBytes[0] = bytes[0];
