@@ -28,6 +28,8 @@ namespace BikeDisplay
             {
                 Bafang = new BafangUartController(BafangBlocks()),
                 Asi = new AsiModbusController(AsiRegisters()),
+                Egg = new EggProtocolController(EggProtocolDefinitions.RoadDefault.GetBytes()),
+                CanBafang = new CanBafangController(Encoded(64, () => new CANBafangSettings6011().ToBinaryFrame())),
             };
         }
 
@@ -177,6 +179,10 @@ namespace BikeDisplay
                 { 0x54, WriteFrameData(Request.bafangMotorThrottleWriteExample1) },
                 { 0x55, BafangDefinitions.BanfagTorqueBytes },
                 { 0x56, BafangDefinitions.BanfagTorqueLiveBytes },
+                // Speed, pedal cadence and torque maximum: the app has no defaults for them; a motor at rest.
+                { BafangUartController.SpeedId, new byte[2] },
+                { 0x21, new byte[9] },
+                { 0x22, new byte[9] },
             };
         }
 

@@ -51,6 +51,8 @@ namespace BikeDisplay
         /// <summary>Motor controllers behind the pass-through; which one answers follows the protocol in the settings (byte 8 of 0x29).</summary>
         public BafangUartController Bafang { get; set; }
         public AsiModbusController Asi { get; set; }
+        public EggProtocolController Egg { get; set; }
+        public CanBafangController CanBafang { get; set; }
 
         /// <summary>Status byte of the write acks (0 = done); a test sets it to make writes fail.</summary>
         public byte WriteStatus { get; set; }
@@ -167,8 +169,10 @@ namespace BikeDisplay
                     return Crc.WithCcitt(new byte[] { 0x00, body[1] });
                 case UartPassThrough when body.Length >= 3:
                     return Controller()?.Handle(body.Skip(3).ToArray());
+                case CanPassThrough when body.Length >= 3 && Settings[8] == 17:
+                    return CanBafang?.Handle(body.Skip(3).ToArray());
                 default:
-                    // CAN pass-through: no CAN controller is attached, so the bus stays silent.
+                    // CAN pass-through with another protocol set: no CAN controller is attached, so the bus stays silent.
                     return null;
             }
         }
@@ -182,6 +186,8 @@ namespace BikeDisplay
                     return Bafang;
                 case 9: case 10: case 11:
                     return Asi;
+                case 12: case 13:
+                    return Egg;
                 default:
                     return null;
             }

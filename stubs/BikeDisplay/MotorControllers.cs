@@ -14,10 +14,12 @@ namespace BikeDisplay
     /// <summary>
     /// Bafang UART: a read "11 id [args]" is answered "id len data sum", a write "16 id len data sum"
     /// (sum without the 16) is stored and acked "id len sum". Blocks: 0x51 version, 0x52 basic, 0x53 pedal,
-    /// 0x54 throttle, 0x55 torque settings, 0x56 torque live.
+    /// 0x54 throttle, 0x55 torque settings, 0x56 torque live, 0x21 pedal cadence, 0x22 torque maximum. The speed
+    /// read 0x20 is answered "data sum" (sum with the id), without id and length.
     /// </summary>
     public class BafangUartController : IMotorController
     {
+        public const byte SpeedId = 0x20;
         public Dictionary<byte, byte[]> Blocks { get; } = new Dictionary<byte, byte[]>();
 
         public BafangUartController(IDictionary<byte, byte[]> blocks)
@@ -35,9 +37,9 @@ namespace BikeDisplay
                 {
                     if (!Blocks.TryGetValue(payload[1], out var data))
                         return null;
-                    var frame = new List<byte> { payload[1], (byte)data.Length };
+                    var frame = payload[1] == SpeedId ? new List<byte>() : new List<byte> { payload[1], (byte)data.Length };
                     frame.AddRange(data);
-                    frame.Add(Crc.Sum8(frame, 0, frame.Count));
+                    frame.Add((byte)(Crc.Sum8(frame, 0, frame.Count) + (payload[1] == SpeedId ? SpeedId : 0)));
                     return frame.ToArray();
                 }
                 // One payload may carry several write frames one after the other; each valid one is acked.
@@ -102,6 +104,63 @@ namespace BikeDisplay
             reply.Add((byte)crc);
             reply.Add((byte)(crc >> 8));
             return reply.ToArray();
+        }
+    }
+
+    /// <summary>
+    /// Egg protocol controller: a read "55 02 count addressHigh addressLow..." ending in CRC-16 (CCITT, high byte
+    /// first) is answered "55 02 count addressHigh (addressLow valueHigh valueLow)..." with the same CRC.
+    /// </summary>
+    public class EggProtocolController : IMotorController
+    {
+        public Dictionary<ushort, ushort> Registers { get; } = new Dictionary<ushort, ushort>();
+
+        /// <summary>values: a list as the app lays it out (count, address high, then address low and value per entry).</summary>
+        public EggProtocolController(byte[] values)
+        {
+            for (int i = 0; i < values[0]; i++)
+                Registers[(ushort)(values[1] << 8 | values[2 + 3 * i])] = (ushort)(values[3 + 3 * i] << 8 | values[4 + 3 * i]);
+        }
+
+        public byte[] Handle(byte[] payload)
+        {
+            if (payload.Length < 6 || payload[0] != 0x55 || payload[1] != 0x02 || payload.Length != 6 + payload[2] || !Crc.CcittMatches(payload))
+                return null;
+            var reply = new List<byte> { 0x55, 0x02, payload[2], payload[3] };
+            lock (Registers)
+            {
+                for (int i = 0; i < payload[2]; i++)
+                {
+                    Registers.TryGetValue((ushort)(payload[3] << 8 | payload[4 + i]), out var value);
+                    reply.AddRange(new[] { payload[4 + i], (byte)(value >> 8), (byte)value });
+                }
+            }
+            return Crc.WithCcitt(reply.ToArray());
+        }
+    }
+
+    /// <summary>
+    /// Bafang CAN controller behind the CAN pass-through (0x35): "11 60 11 05 00" reads the 64-byte settings object
+    /// 6011, "11 60 10 05 40 data" writes it (no answer).
+    /// </summary>
+    public class CanBafangController : IMotorController
+    {
+        public byte[] Settings6011 { get; set; }
+
+        public CanBafangController(byte[] settings6011) => Settings6011 = settings6011.ToArray();
+
+        public byte[] Handle(byte[] payload)
+        {
+            if (payload.Length < 5 || payload[0] != 0x11 || payload[1] != 0x60 || payload[3] != 0x05)
+                return null;
+            lock (this)
+            {
+                if (payload[2] == 0x11 && payload.Length == 5)
+                    return Settings6011.ToArray();
+                if (payload[2] == 0x10 && payload[4] == Settings6011.Length && payload.Length == 5 + payload[4])
+                    Settings6011 = payload.Skip(5).ToArray();
+            }
+            return null;
         }
     }
 }

@@ -124,7 +124,9 @@ namespace SydeLio.Tests
         {
             if (!Phone.Closed)
                 Phone.Execute("quit");
-            try { server.Kill(true); } catch (InvalidOperationException) { }
+            try { server.Kill(true); server.WaitForExit(5000); } catch (InvalidOperationException) { }
+            foreach (var dir in new[] { DataDir, ServerDataDir })
+                try { Directory.Delete(dir, true); } catch (IOException) { }
         }
     }
 

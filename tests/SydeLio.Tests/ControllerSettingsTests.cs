@@ -42,6 +42,11 @@ namespace SydeLio.Tests
                     Assert.True(TypeAndPress(field, other, read, () => app.Value(app.Num(field, "entry")) == value), page + ": the read did not show the written value");
                 }
                 Assert.Equal(21, Block(0x52)[0]); // low battery protection is the block's first byte
+                // the torque dashboard (opened from the torque page) reads the pedal cadence (0x21) and torque maximum (0x22) blocks
+                app.Do("tap Dashboard");
+                Assert.Contains("21 09 00 00 00 00 00 00 00 00 00 2A", app.DoUntil("tap Read RPM", "21 09"));
+                Assert.Contains("22 09 00 00 00 00 00 00 00 00 00 2B", app.DoUntil("tap Read max torque", "22 09"));
+                app.Home();
             }
             finally
             {
@@ -110,5 +115,54 @@ namespace SydeLio.Tests
             app.Do($"tap {app.Num("Read", "button")}");
             Assert.True(app.WaitFor(() => app.Value(app.Num(field, kind)) == value), "the read did not show the written value");
         }
+
+        /// <summary>Initialize on the Egg protocol page asks the controller behind the display (pass-through) for its settings.</summary>
+        [Fact]
+        public void EggProtocolInitializeTakesTheControllersSettings()
+        {
+            app.SignIn();
+            app.ConnectDisplay();
+            app.SetProtocol("SydeLio");
+            try
+            {
+                app.Open("Egg protocol settings");
+                app.Do($"type {app.Num("Motor phase current (A)", "entry")} 36");
+                app.Do($"tap {app.Num(T("Initialize"), "button")}");
+                Assert.Contains("EggProtocolSettingsInit successfully", app.DoUntil("answer " + T("PopupOkAction"), "EggProtocolSettingsInit"));
+                Assert.True(app.WaitFor(() => app.Value(app.Num("Motor phase current (A)", "entry")) == "30"), "the controller's value was not shown");
+            }
+            finally
+            {
+                app.SetProtocol("Auto");
+            }
+        }
+
+        /// <summary>The CAN Bafang page reads the controller's 6011 settings through the CAN pass-through, writes them and reads them back.</summary>
+        [Fact]
+        public void CanBafangPageWritesTheControllerAndReadsItBack()
+        {
+            app.SignIn();
+            app.ConnectDisplay();
+            app.SetProtocol("CAN Bafang");
+            try
+            {
+                var controller = app.Display.Display.CanBafang;
+                app.Open("CAN Bafang settings");
+                Assert.Contains("RawCANBafangRead successfully", app.DoUntil($"tap {app.Num(T("ReadController"), "button")}", "RawCANBafangRead"));
+                var before = controller.Settings6011;
+                app.Do($"type {app.Num(T("LowVoltageProtection"), "entry")} 41");
+                app.Do($"tap {app.Num(T("ReadController"), "button", 1)}");
+                Assert.True(app.WaitFor(() => !controller.Settings6011.SequenceEqual(before)), "the controller kept its settings");
+                app.Do($"type {app.Num(T("LowVoltageProtection"), "entry")} 40");
+                app.Do($"tap {app.Num(T("ReadController"), "button")}");
+                Assert.True(app.WaitFor(() => app.Value(app.Num(T("LowVoltageProtection"), "entry")) == "41"), "the read did not show the written value");
+            }
+            finally
+            {
+                app.SetProtocol("Auto");
+            }
+        }
+
+        static string T(string key) => SydeLio.LocalizationResourceManager.Instance[key];
     }
 }

@@ -1,5 +1,4 @@
 using System.Globalization;
-using SydeLio.Models;
 using SydeLio.Utils;
 using SydeLio.ViewModels;
 using Xunit;

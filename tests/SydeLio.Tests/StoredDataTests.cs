@@ -64,7 +64,6 @@ namespace SydeLio.Tests
             Assert.Null(db.GetSettingBytes("never stored"));
             db.StopService();
         }
-    
 
         [Fact]
         public void DisplayStatsAreStoredOnceAndRangeStatsAddUpPerDisplay()
@@ -89,21 +88,21 @@ namespace SydeLio.Tests
             db.StopService();
         }
 
-        (TripListDB, TripSummaryDB) AddAppRide(string name, params double[] distances)
-        {
-            var (ride, summary) = App.DB_Trips.InitialiseTripSummary(name);
-            foreach (var d in distances)
-                App.DB_Trips.InsertTripDetailLock(new TripDetailsDB { TripId = summary.KeyId, Distance = d, DateTime = DateTime.Now });
-            ride.Distance = summary.Distance = distances.Last();
-            App.DB_Trips.UpdateTripSummary(ride, summary);
-            return (ride, summary);
-        }
-
         [Fact]
         public void DeleteEmptyRidesRemovesRidesUnderATenthOfAKilometreWithTheirData()
         {
-            var (shortRide, _) = AddAppRide("t5 short", 0.01, 0.05);
-            var (longRide, _) = AddAppRide("t5 long", 0.5, 8.4);
+            // rides as the recording stores them
+            static TripListDB AddAppRide(string name, params double[] distances)
+            {
+                var (ride, summary) = App.DB_Trips.InitialiseTripSummary(name);
+                foreach (var d in distances)
+                    App.DB_Trips.InsertTripDetailLock(new TripDetailsDB { TripId = summary.KeyId, Distance = d, DateTime = DateTime.Now });
+                ride.Distance = summary.Distance = distances.Last();
+                App.DB_Trips.UpdateTripSummary(ride, summary);
+                return ride;
+            }
+            var shortRide = AddAppRide("t5 short", 0.01, 0.05);
+            var longRide = AddAppRide("t5 long", 0.5, 8.4);
             var displayRide = App.DB_Trips.InsertTripDisplayStats(new TripDisplayStatsDetailsDB { DateTime = DateTime.Now, ODODistance = 60001 }, Constants.TYPE_TRIP_DISPLAY_A);
             try
             {
@@ -128,7 +127,6 @@ namespace SydeLio.Tests
                 app.Home();
             }
         }
-    
 
         [Fact]
         public void ImportedGpxIsStoredOnceAsAGpxRideWithItsPointsAndLength()
