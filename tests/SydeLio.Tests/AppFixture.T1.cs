@@ -13,6 +13,15 @@ namespace SydeLio.Tests
             return screen.Contains("[menu open]") ? Do("back") : screen;
         }
 
+        /// <summary>Turns "Use GPS data" on the App settings page on or off (answering the permission question).</summary>
+        public void UseGps(bool on)
+        {
+            Open("App settings");
+            if (SydeLio.Utils.MySettings.Default.LocationTracking != on && Do($"toggle {this.Num("Use GPS data", "checkbox")}").Contains("answer"))
+                Do("answer OK");
+            Assert.Equal(on, SydeLio.Utils.MySettings.Default.LocationTracking);
+        }
+
         /// <summary>
         /// Runs the built start command as a phone of its own (its data folder, no display in range, this run's server), types the
         /// commands on its console and returns all it printed once it ended by itself.

@@ -10,14 +10,6 @@ namespace SydeLio.Tests
         readonly AppFixture app;
         public DirectionsTests(AppFixture app) => this.app = app;
 
-        void UseGps(bool on)
-        {
-            app.Open("App settings");
-            if (MySettings.Default.LocationTracking != on && app.Do($"toggle {app.Num("Use GPS data", "checkbox")}").Contains("answer"))
-                app.Do("answer OK");
-            Assert.Equal(on, MySettings.Default.LocationTracking);
-        }
-
         [Fact]
         public void AnAddressIsFoundAndTheRouteToItShown()
         {
@@ -29,8 +21,8 @@ namespace SydeLio.Tests
             try
             {
                 // stopped first, so that the GPS starts again on this track
-                UseGps(false);
-                UseGps(true);
+                app.UseGps(false);
+                app.UseGps(true);
                 app.Open("Directions");
                 Assert.True(app.WaitFor(() => LocationService.Instance.Position != null), "no position");
                 app.Do($"type {app.Num("Search for a place", "entry")} Castelo");
@@ -42,7 +34,7 @@ namespace SydeLio.Tests
             }
             finally
             {
-                UseGps(false);
+                app.UseGps(false);
                 Environment.SetEnvironmentVariable("SYDELIO_TRACK_FILE", null);
             }
         }

@@ -12,14 +12,6 @@ namespace SydeLio.Tests
         readonly AppFixture app;
         public RideTests(AppFixture app) => this.app = app;
 
-        void UseGps(bool on)
-        {
-            app.Open("App settings");
-            if (MySettings.Default.LocationTracking != on && app.Do($"toggle {app.Num("Use GPS data", "checkbox")}").Contains("answer"))
-                app.Do("answer OK");
-            Assert.Equal(on, MySettings.Default.LocationTracking);
-        }
-
         [Fact]
         public void ARideIsRecordedWithItsPositionsListedAndItsSummaryOpens()
         {
@@ -29,8 +21,8 @@ namespace SydeLio.Tests
             try
             {
                 // stopped first, so that the geolocator starts again on this track
-                UseGps(false);
-                UseGps(true);
+                app.UseGps(false);
+                app.UseGps(true);
                 app.ConnectDisplay();
                 var display = app.Display.Display;
                 if (!display.Riding)
@@ -65,7 +57,7 @@ namespace SydeLio.Tests
             }
             finally
             {
-                UseGps(false);
+                app.UseGps(false);
                 Environment.SetEnvironmentVariable("SYDELIO_TRACK_FILE", null);
                 app.Home();
             }
