@@ -39,6 +39,8 @@ namespace SydeLio.Views {
 			// text is the same as before, so it is redrawn in the current altitude unit.
 			_viewModel.AltitudeAccuracyThreshold = "";
 			_viewModel.AltitudeAccuracyThreshold = $"{UnitsModel.GetAltitude(MySettings.Default.AltitudeAccuracyThreshold):F0}";
+			// The labels are read again too, so their units ({UNIT_ALTITUDE}, ...) follow the current ones.
+			LocalizationResourceManager.Instance.Invalidate();
 
 			// The permission check runs off the UI thread, so SetCheckLocation is called from a
 			// background thread.
