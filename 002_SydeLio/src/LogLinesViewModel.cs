@@ -1,5 +1,6 @@
 using SydeLio.Messages;
 using SydeLio.Models;
+using SydeLio.Services;
 using SydeLio.Utils;
 using SydeLio.Utils.Definitions;
 using SydeLio.ViewModels;
@@ -15,8 +16,8 @@ using SydeLio.Utils.Extensions;
 namespace SydeLio
 {
     /// <summary>
-    /// Log screen: shows log lines, clears or exports the log file, shares the database files, and
-    /// toggles the display connection.
+    /// Log screen: shows log lines, sends a typed frame, clears or exports the log file, shares the
+    /// database files, and toggles the display connection and the live log.
     /// </summary>
     public class LogLinesViewModel : SimpleBaseViewModel
     {
@@ -65,6 +66,14 @@ namespace SydeLio
             }
         }
 
+        public Command SendCommand
+        {
+            get
+            {
+                return new Command(ExecuteSendCommand);
+            }
+        }
+
         void ExecuteClearLogCommand()
         {
             Items?.Clear();
@@ -92,6 +101,53 @@ namespace SydeLio
             }
         }
 
+
+        /// <summary>
+        /// Sends the typed bytes as the picked frame's request, expecting the typed number of reply
+        /// bytes; the request and its reply show as a log line.
+        /// </summary>
+        void ExecuteSendCommand()
+        {
+            byte[] command = { };
+            int receiveLength = -1;
+            try
+            {
+                command = SendBytesText.HexBytes();
+                // An empty length field stands for 0, as the picker fills it.
+                receiveLength = ReceiveLengthText == "" ? 0 : int.Parse(ReceiveLengthText);
+            }
+            catch (Exception e)
+            {
+                Log.Debug($"{TAG} Send conversion failed {e.Message} {TAG_ID}");
+            }
+            // HexBytes gives no bytes when a token is not a hex pair.
+            if (command.Length == 0 || receiveLength < 0)
+            {
+                Util.ToastAlert(LocalizationResourceManager.Instance["PopupInvalidInputs"]);
+                return;
+            }
+            var request = SelectedLogFrameType.Request.Clone();
+            request.Command = command;
+            request.ReceiveLength = receiveLength;
+            MessageService.SendOnce(request);
+        }
+
+        /// <summary>
+        /// Live frames show in the log while this is on; stored with the other settings.
+        /// </summary>
+        public bool ShowLiveLog
+        {
+            get => MySettings.Default.ShowLiveLog;
+            set
+            {
+                if (MySettings.Default.ShowLiveLog != value)
+                {
+                    MySettings.Default.ShowLiveLog = value;
+                    StoredSettings.Save(nameof(ShowLiveLog));
+                    OnPropertyChanged(nameof(ShowLiveLog));
+                }
+            }
+        }
 
         public PickerLogFrame SelectedLogFrameType {
             get => selectedLogFrameType;
