@@ -165,16 +165,23 @@ namespace BikeDisplay
         static byte[] AssistLevelsMap(AssistLevelsMapModeViewModel mode) =>
             mode.Levels.Select(l => byte.Parse(l.Current)).Concat(mode.Levels.Select(l => byte.Parse(l.Speed))).ToArray();
 
-        /// <summary>Bafang UART blocks of the controller: the app's example settings frames, torque and version defaults.</summary>
+        /// <summary>
+        /// Bafang UART blocks of the controller: the app's example settings frames, torque and version defaults. The example
+        /// basic block's low-battery protection (40 V) is outside the window the app allows for the version's voltage, so the
+        /// block holds the middle of that window instead.
+        /// </summary>
         static Dictionary<byte, byte[]> BafangBlocks()
         {
             var version = BafangDefinitions.MotorVersionDefault;
+            var protection = BafangDefinitions.BafangVoltageProtectionDefinitions[version.Voltage];
+            var basic = WriteFrameData(Request.bafangMotorBasicWriteExample1);
+            basic[0] = (byte)((protection.ProtectionIntervalLowV + protection.ProtectionIntervalHighV) / 2);
             var versionText = version.Manufacturer.PadRight(4).Substring(0, 4) + version.Model.PadRight(4).Substring(0, 4)
                 + version.HwVersion.Replace(".", "").PadRight(2).Substring(0, 2) + version.FwVersion.Replace(".", "").PadRight(4).Substring(0, 4);
             return new Dictionary<byte, byte[]>
             {
                 { 0x51, Encoding.ASCII.GetBytes(versionText).Concat(new[] { version.Voltage, version.MaxCurrent }).ToArray() },
-                { 0x52, WriteFrameData(Request.bafangMotorBasicWriteExample1) },
+                { 0x52, basic },
                 { 0x53, WriteFrameData(Request.bafangMotorPedalWriteExample1) },
                 { 0x54, WriteFrameData(Request.bafangMotorThrottleWriteExample1) },
                 { 0x55, BafangDefinitions.BanfagTorqueBytes },
