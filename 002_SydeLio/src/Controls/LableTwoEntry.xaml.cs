@@ -39,8 +39,8 @@ namespace SydeLio.Controls
         }
 
         /// <summary>
-        /// OneTime is only the default mode; a caller that binds Input1 TwoWay gets typed text
-        /// pushed back to its source through OnTextChanged1.
+        /// TwoWay by default, so typed text goes back to the bound source through OnTextChanged1
+        /// and OnTextChanged2.
         /// </summary>
         public static readonly BindableProperty Input1Property =
        BindableProperty.Create(propertyName: "Input1",
@@ -48,7 +48,7 @@ namespace SydeLio.Controls
            declaringType: typeof(LabelTwoEntry),
            defaultValue: default(string),
            propertyChanged: null,
-           defaultBindingMode: BindingMode.OneTime);
+           defaultBindingMode: BindingMode.TwoWay);
         public string Input1
         {
             get { return (string)GetValue(Input1Property); }
@@ -61,7 +61,7 @@ namespace SydeLio.Controls
               declaringType: typeof(LabelTwoEntry),
               defaultValue: default(string),
               propertyChanged: null,
-              defaultBindingMode: BindingMode.OneTime);
+              defaultBindingMode: BindingMode.TwoWay);
         public string Input2
         {
             get { return (string)GetValue(Input2Property); }

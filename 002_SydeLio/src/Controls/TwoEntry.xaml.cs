@@ -5,20 +5,20 @@ namespace SydeLio.Controls
     public partial class TwoEntry : Grid
     {
         /// <summary>
-        /// Title properties default to two-way binding; Text properties use the default one-way
-        /// mode, so a consumer needing typed text back must bind Text1/Text2 with Mode=TwoWay.
+        /// Title and Text properties default to two-way binding, so typed text goes back to the
+        /// bound source.
         /// </summary>
         public static readonly BindableProperty Title1Property =
             BindableProperty.Create("Title1", typeof(string), typeof(TwoEntry), default(string), BindingMode.TwoWay, null, null, null, null);
 
         public static readonly BindableProperty Text1Property =
-            BindableProperty.Create("Text1", typeof(string), typeof(TwoEntry), default(string));
+            BindableProperty.Create("Text1", typeof(string), typeof(TwoEntry), default(string), BindingMode.TwoWay);
 
         public static readonly BindableProperty Title2Property =
             BindableProperty.Create("Title2", typeof(string), typeof(TwoEntry), default(string), BindingMode.TwoWay, null, null, null, null);
 
         public static readonly BindableProperty Text2Property =
-            BindableProperty.Create("Text2", typeof(string), typeof(TwoEntry), default(string));
+            BindableProperty.Create("Text2", typeof(string), typeof(TwoEntry), default(string), BindingMode.TwoWay);
 
         public TwoEntry()
         {

@@ -134,6 +134,10 @@ namespace SydeLio.ViewModels
 				data[0] = _spinningTestModel.MotorHallOffset;
 				for (int i = 0; i < 8; i++)
 				{
+					// The Motor column's entries are bound to the MotorHall strings; text that is
+					// not a number keeps the model's value, as the other fields do.
+					if (short.TryParse(MotorHall[i], out var hall))
+						_spinningTestModel.MotorHall[i] = hall;
 					data[i + 1] = _spinningTestModel.MotorHall[i];
 				}
 				var b = new RequestsBuffer(new[]
@@ -361,7 +365,6 @@ namespace SydeLio.ViewModels
 		private bool isStartTestButtonEnabled = true;
 		private ObservableCollection<string> autotuneHall = new ObservableCollection<string>() { "0", "0", "0", "0", "0", "0", "0", "0" };
 		private ObservableCollection<string> motorHall = new ObservableCollection<string>() { "0", "0", "0", "0", "0", "0", "0", "0" };
-		private string autotuneHallOffset = "0";
 
 		private void PerformStartStaticTest()
 		{
@@ -605,11 +608,7 @@ namespace SydeLio.ViewModels
 			set => SetProperty(ref motorHall, value);
 		}
 
-		public string AutotuneHallOffset
-		{
-			get => autotuneHallOffset;
-			set => SetProperty(ref autotuneHallOffset, value);
-		}
+		public string AutotuneHallOffset => $"{_spinningTestModel.AutotuneHallOffset}";
 
 		public string MotorHallOffset
 		{

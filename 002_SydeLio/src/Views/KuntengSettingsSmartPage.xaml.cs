@@ -2,6 +2,7 @@ using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
 
+using Acr.UserDialogs;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -119,9 +120,16 @@ namespace SydeLio.Views
             MessageService.SendOnce(Request.KuntengReadV09.Clone());
         }
 
-        private void WriteButton_Pressed()
+        private async void WriteButton_Pressed()
         {
-            MessageService.SendOnce(viewModel.GetWriteRequest());
+            if (!viewModel.ValidInputs)
+            {
+                await UserDialogs.Instance.AlertAsync(LocalizationResourceManager.Instance["PopupCheckValuesMessage"], LocalizationResourceManager.Instance["PopupErrorTitle"], LocalizationResourceManager.Instance["PopupOkAction"]);
+            }
+            else
+            {
+                MessageService.SendOnce(viewModel.GetWriteRequest());
+            }
         }
 
         private async void UploadButton_Pressed()
