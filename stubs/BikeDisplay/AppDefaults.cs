@@ -61,7 +61,8 @@ namespace BikeDisplay
                 { 0x1C, Encoded(15, () => new DisplayPersistentSettingsModel().ToBinaryFrame()) },
                 { 0x50, Encoded(1, () => new DataSourcesModel().ToBinaryFrame()) },
                 { 0x52, Encoded(5, () => new PasswordLockModel().ToBinaryFrame()) },
-                { 0x53, Encoded(4, () => new FactoryModuleFunctionsModel { FlashStatus = true, ExFlashStatus = true }.ToBinaryFrame()) },
+                // Module status: the model's flag byte first (byte 2 of the reply, where FromBinaryFrame reads it), padded to the 4 bytes the read expects
+                { 0x53, Encoded(4, () => new FactoryModuleFunctionsModel { FlashStatus = true, ExFlashStatus = true }.ToBinaryFrame().Concat(new byte[3]).ToArray()) },
             };
             return registers;
         }

@@ -2,6 +2,7 @@
 // 1 s, up to CruiseSpeed in 4 s, then steady; down to 0 in 3 s after StopRide) drives the live frames
 // 0x3A/0x01 and the statistics 0x0B; assist, mode, light and lock come from the app's last writes.
 using System;
+using System.Linq;
 
 namespace BikeDisplay
 {
@@ -26,7 +27,8 @@ namespace BikeDisplay
         public bool AutoStartRide { get; set; } = true;
         /// <summary>Speed of the ride once up to speed (km/h), capped by the max speed of the mode in the settings.</summary>
         public double CruiseSpeed { get; set; } = 22;
-        public byte AssistLevel { get; set; } = 2;
+        /// <summary>Level 3 is in every level table (nine, five and three levels).</summary>
+        public byte AssistLevel { get; set; } = 3;
         /// <summary>Mode type of the live frames: 0 road, 1 off-road.</summary>
         public byte Mode { get; set; }
         public bool Light { get; set; }
@@ -236,14 +238,16 @@ namespace BikeDisplay
             Mode = (byte)(mode & 0x0F);
         }
 
-        /// <summary>0xFF one level up, 0xFE one down, otherwise the level itself; levels run 0..9, or 0..3/0..5 as the settings say.</summary>
+        /// <summary>
+        /// 0xFF one level up, 0xFE one down through the levels of the settings (0..9, or 0, 3, 6, 9 for three and 0, 1, 3, 5, 7, 9
+        /// for five), otherwise the level itself, 0..9.
+        /// </summary>
         void ChangeLevel(byte value)
         {
             Advance();
-            int levels = Settings[2] >> 4;
-            int max = levels == 3 || levels == 5 ? levels : 9;
-            int level = value == 0xFF ? AssistLevel + 1 : value == 0xFE ? AssistLevel - 1 : value;
-            AssistLevel = (byte)Math.Clamp(level, 0, max);
+            int[] levels = (Settings[2] >> 4) switch { 3 => new[] { 0, 3, 6, 9 }, 5 => new[] { 0, 1, 3, 5, 7, 9 }, _ => new[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9 } };
+            int level = value == 0xFF ? levels.FirstOrDefault(l => l > AssistLevel, AssistLevel) : value == 0xFE ? levels.LastOrDefault(l => l < AssistLevel, AssistLevel) : value;
+            AssistLevel = (byte)Math.Clamp(level, 0, 9);
         }
 
         static ushort U16(byte[] data, int at) => (ushort)(data[at] | data[at + 1] << 8);

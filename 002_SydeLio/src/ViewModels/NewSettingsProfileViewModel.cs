@@ -92,11 +92,12 @@ namespace SydeLio.ViewModels
         }
 
         /// <summary>
-        /// Rebuilds the list from the same cached bytes after a display read, then re-copies it
-        /// into NewProfile so both stay aligned.
+        /// Rebuilds the list from the bytes just read into the cache after a display read, then
+        /// re-copies it into NewProfile so both stay aligned.
         /// </summary>
         void LoadSettings()
         {
+            _all_bytes = ProfileDataDefinitions.GetSettingsBytesData();
             AvailableSettings = DisplayedSettingBytesList.GenerateViewableList(_all_bytes, true);
             NewProfile.settings_bytes = new List<SettingBytes>(AvailableSettings);
             OnPropertyChanged(nameof(AvailableSettings));

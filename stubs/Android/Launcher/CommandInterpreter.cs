@@ -13,6 +13,7 @@ using Acr.UserDialogs;
 using Android.App;
 using Android.Content;
 using Android.OS;
+using Plugin.BLE.Simulation;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Application = Xamarin.Forms.Application;
@@ -34,6 +35,7 @@ namespace SydeLio.Launcher
   answer <text>            answer the open dialog (a button's text, or the text a prompt asks for)
   notification [action]    tap the app's notification (or one of its actions)
   home | open              leave the app running in the background | open it again
+  display off | on         switch the e-bike display off (the link is lost) | on again
   show                     show the screen again
   wait <seconds>           let the app run
   quit                     close the app";
@@ -136,6 +138,8 @@ namespace SydeLio.Launcher
                     return null;
                 case "answer":
                     return Answer(rest);
+                case "display":
+                    return SwitchDisplay(rest);
                 case "refresh":
                     return OnMain(() =>
                     {
@@ -287,6 +291,23 @@ namespace SydeLio.Launcher
                 return null;
             }
             return "(no dialog is open)";
+        }
+
+        // The rider's power button on the display stand-ins: off drops the link and stops the advertising, on advertises again.
+        static string SwitchDisplay(string state)
+        {
+            if (state != "off" && state != "on")
+                throw new CommandError("display off or display on");
+            var displays = SimulatedRadio.Peripherals.OfType<BikeDisplay.BikeDisplayStandIn>().ToList();
+            if (displays.Count == 0)
+                throw new CommandError("No display in range");
+            foreach (var display in displays)
+            {
+                display.Available = state == "on";
+                if (!display.Available && display.IsConnected)
+                    display.DropLink("Display switched off");
+            }
+            return null;
         }
 
         static NotificationManager Notifications => (NotificationManager)Android.App.Application.Context.GetSystemService(Context.NotificationService);

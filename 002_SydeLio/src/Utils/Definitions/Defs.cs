@@ -313,10 +313,10 @@ namespace SydeLio.Utils.Definitions
 
         public static IList<ConnectorTypeModel> ConnectorTypeList = new List<ConnectorTypeModel>
         {
-            new ConnectorTypeModel { NameFull = "Bafang 5 pin" },
-            new ConnectorTypeModel { NameFull = "Higo 5 pin" },
-            new ConnectorTypeModel { NameFull = "Julet 5 pin" },
-            new ConnectorTypeModel { NameFull = "JST-SM 5 pin" },
+            new ConnectorTypeModel { Name = "Bafang", NameFull = "Bafang 5 pin", ImageUrl = "resource://SydeLio.Resources.connector.svg" },
+            new ConnectorTypeModel { Name = "Higo", NameFull = "Higo 5 pin", ImageUrl = "resource://SydeLio.Resources.connector.svg" },
+            new ConnectorTypeModel { Name = "Julet", NameFull = "Julet 5 pin", ImageUrl = "resource://SydeLio.Resources.connector.svg" },
+            new ConnectorTypeModel { Name = "JST-SM", NameFull = "JST-SM 5 pin", ImageUrl = "resource://SydeLio.Resources.connector.svg" },
         };
 
         #endregion
