@@ -176,10 +176,10 @@ namespace SydeLio
             // order (big-endian on little-endian hosts).
             messageData.PutBytes(BitConverter.GetBytes(nav.DistanceToNext).Reverse().ToArray(), pos: 1);
             TripListDB lastTrip = MySettings.Default.LastTripListAdded;
-            // Trip distance divided by trip time. A 0/0 trip gives NaN, which the check below
-            // replaces; a non-zero distance over zero time gives infinity and is not replaced.
+            // Trip distance (km) over trip time (ms), in metres per second. A 0/0 trip gives NaN, which
+            // the check below replaces; a non-zero distance over zero time gives infinity and is not replaced.
             double averageSpeed = lastTrip != null
-                ? lastTrip.Distance / (double)lastTrip.Time
+                ? lastTrip.Distance * 1000 / (lastTrip.Time / 1000.0)
                 : 20.0;
 
             if (double.IsNaN(averageSpeed))

@@ -18,10 +18,10 @@ namespace SydeLio.ViewModels
 
         public ICoordinatePath CurrentPath { get; set; } = null;
 
-        // returns true if the last track segment and the phone is at a distance closer than 20 meters from it,
+        // returns true if the last track segment and the phone is at a distance closer than 20 meters from the path's last point,
         // which is pretty close
         public bool IsDestinationReached => CurrentPath != null
-                                            && _currentSegment == CurrentPath.Coordinates.Length - 1
+                                            && _currentSegment == CurrentPath.Coordinates.Length - 2
                                             && _lastDistance < 20;
         /// <summary>
         /// Also true before the first on-track fix, since _lastTimeOnTrack starts at
@@ -103,6 +103,11 @@ namespace SydeLio.ViewModels
             {
                 _lastTimeOnTrack = DateTime.Now;
             }
+            // distance from the phone to the path's last point, for the destination check
+            Position gpsLoc = LocationService.Instance.Position;
+            double[] last = CurrentPath.Coordinates[CurrentPath.Coordinates.Length - 1];
+            _lastDistance = (int)Vector2.Distance(FromSphMerc(SphericalMercator.FromLonLat(gpsLoc.Longitude, gpsLoc.Latitude).ToTuple()),
+                FromSphMerc(SphericalMercator.FromLonLat(last[0], last[1]).ToTuple()));
         }
 
         public void SetFromGraphHopper(GraphHopperPath graphHopperPath)
@@ -144,8 +149,8 @@ namespace SydeLio.ViewModels
             int distanceToNext = DistancetoInstruction(gp, currentInstruction);
 
             // Remaining distance is the rounded distance to the next instruction plus the
-            // distances of all later instructions.
-            double remanining = distanceToNext + gp.Instructions.Where(i => i.Interval[0] > currentInstruction.Interval[0]).Select(i => i.Distance).Sum();
+            // distances of that instruction and all later ones.
+            double remanining = distanceToNext + gp.Instructions.Where(i => i.Interval[0] >= currentInstruction.Interval[0]).Select(i => i.Distance).Sum();
             return new NavigationDataModel
             {
                 Sign = IsDestinationReached ? (byte)DirectionSign.Destination : (byte)currentInstruction.Sign,

@@ -137,7 +137,9 @@ namespace SydeLio.ViewModels
                                                        cancelText: LocalizationResourceManager.Instance["PopupCancelAction"],
                                                        placeholder: LocalizationResourceManager.Instance["PromptRenameRidePlaceholder"]);
 
-            // If the prompt is cancelled, the name is still set to whatever result.Text holds.
+            // A cancelled prompt leaves the name unchanged.
+            if (!result.Ok)
+                return;
             trip.Trip.Name = result.Text;
             trip.SetTripName(result.Text);
 

@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using SydeLio.Models;
 using SydeLio.ViewModels;
 using Xamarin.Forms;
@@ -13,6 +15,11 @@ namespace SydeLio.Views
             InitializeComponent();
             BindingContext = new TripSummaryViewModel(tripSummary);
             chart.BindingContext = new TripChartViewModel(Navigation, tripSummary.KeyId);
+        }
+
+        private void ErrorLog_Clicked(object sender, EventArgs e)
+        {
+            Navigation.PushAsync(new TripErrorLogPage(App.DB_Trips.GetAllTripDetails(((TripSummaryViewModel)BindingContext).TripSummary.KeyId).ToList()));
         }
     }
 }
