@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using SydeLio.MessageExtractors;
 using SydeLio.Models;
 using SydeLio.Models.CANBafang;
 using SydeLio.Utils;
@@ -35,7 +36,10 @@ namespace BikeDisplay
 
         public static Dictionary<byte, byte[]> Registers()
         {
-            var bafangMode = Extension.ConcatArrays(Request.bafangMotorBasicWriteExample1, Request.bafangMotorPedalWriteExample1, Request.bafangMotorThrottleWriteExample1);
+            // the display's copies hold the same corrected basic block as the controller, as a whole write frame
+            var basic = Extension.ConcatArrays(Request.bafangMotorBasicWriteExample1.Take(3).ToArray(), BafangBasic(), new byte[1]);
+            basic[basic.Length - 1] = BafangMotorExtractor.GetCalculatedCRC(basic);
+            var bafangMode = Extension.ConcatArrays(basic, Request.bafangMotorPedalWriteExample1, Request.bafangMotorThrottleWriteExample1);
             var registers = new Dictionary<byte, byte[]>
             {
                 { 0x29, Encoded(30, DisplaySettings) },
@@ -167,22 +171,27 @@ namespace BikeDisplay
             mode.Levels.Select(l => byte.Parse(l.Current)).Concat(mode.Levels.Select(l => byte.Parse(l.Speed))).ToArray();
 
         /// <summary>
-        /// Bafang UART blocks of the controller: the app's example settings frames, torque and version defaults. The example
-        /// basic block's low-battery protection (40 V) is outside the window the app allows for the version's voltage, so the
-        /// block holds the middle of that window instead.
+        /// The example basic block's data. Its low-battery protection (40 V) is outside the window the app allows for the
+        /// version's voltage, so the block holds the middle of that window instead.
         /// </summary>
+        static byte[] BafangBasic()
+        {
+            var protection = BafangDefinitions.BafangVoltageProtectionDefinitions[BafangDefinitions.MotorVersionDefault.Voltage];
+            var basic = WriteFrameData(Request.bafangMotorBasicWriteExample1);
+            basic[0] = (byte)((protection.ProtectionIntervalLowV + protection.ProtectionIntervalHighV) / 2);
+            return basic;
+        }
+
+        /// <summary>Bafang UART blocks of the controller: the corrected basic block, the app's example settings frames, torque and version defaults.</summary>
         static Dictionary<byte, byte[]> BafangBlocks()
         {
             var version = BafangDefinitions.MotorVersionDefault;
-            var protection = BafangDefinitions.BafangVoltageProtectionDefinitions[version.Voltage];
-            var basic = WriteFrameData(Request.bafangMotorBasicWriteExample1);
-            basic[0] = (byte)((protection.ProtectionIntervalLowV + protection.ProtectionIntervalHighV) / 2);
             var versionText = version.Manufacturer.PadRight(4).Substring(0, 4) + version.Model.PadRight(4).Substring(0, 4)
                 + version.HwVersion.Replace(".", "").PadRight(2).Substring(0, 2) + version.FwVersion.Replace(".", "").PadRight(4).Substring(0, 4);
             return new Dictionary<byte, byte[]>
             {
                 { 0x51, Encoding.ASCII.GetBytes(versionText).Concat(new[] { version.Voltage, version.MaxCurrent }).ToArray() },
-                { 0x52, basic },
+                { 0x52, BafangBasic() },
                 { 0x53, WriteFrameData(Request.bafangMotorPedalWriteExample1) },
                 { 0x54, WriteFrameData(Request.bafangMotorThrottleWriteExample1) },
                 { 0x55, BafangDefinitions.BanfagTorqueBytes },

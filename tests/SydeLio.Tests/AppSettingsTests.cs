@@ -1,3 +1,4 @@
+using SydeLio.Utils;
 using Xunit;
 
 namespace SydeLio.Tests
@@ -6,6 +7,17 @@ namespace SydeLio.Tests
     [Collection("App")]
     public class AppSettingsTests
     {
+        readonly AppFixture app;
+        public AppSettingsTests(AppFixture app) => this.app = app;
+
+        /// <summary>Sets the preferred units on the display settings page and writes them to the display.</summary>
+        void Units(string units)
+        {
+            app.Open("Display settings");
+            app.Do($"pick {app.Num("Preferred units", "picker")} {units}");
+            Assert.Contains("write successfully", app.DoUntil($"tap {app.Num("Write", "button")}", "write successfully"));
+        }
+
         // the App settings page of a fresh phone: [4] startup connection, [6] background reconnection, [12] dark theme, [61] ride start threshold
         static readonly string[] Shown = { "[4] (picker) Startup connection = ", "[6] (picker) Background reconnection = ", "[12] (checkbox) = ", "[61] (entry) = " };
 
@@ -30,6 +42,25 @@ namespace SydeLio.Tests
             var store = Path.Combine(phone, "files", "PropertyStore.forms");
             File.WriteAllText(store, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(store), "(<Key>AppVersion</Key><Value[^>]*>)[^<]*", "${1}0.9"));
             Assert.Equal(new[] { defaults[0], defaults[1], changed[2], changed[3] }, Settings(phone));
+
+            // in miles the threshold is typed and shown in feet: 98 ft is stored as 30 m, and showing it again keeps 30 m
+            app.SignIn();
+            app.ConnectDisplay();
+            var threshold = MySettings.Default.AltitudeAccuracyThreshold;
+            try
+            {
+                Units("miles");
+                app.Open("App settings");
+                app.Do($"type {app.Num("Altitude accuracy threshold (ft)", "entry")} 98");
+                for (int i = 0; i < 2; i++)
+                    Assert.Contains("(entry) = \"98\"", app.Open("App settings"));
+                Assert.Equal(30, MySettings.Default.AltitudeAccuracyThreshold);
+            }
+            finally
+            {
+                Units("km");
+                MySettings.Default.AltitudeAccuracyThreshold = threshold;
+            }
         }
     }
 }

@@ -66,15 +66,18 @@ namespace SydeLio.Tests
                 app.Do($"pick {app.Num("Riding mode", "picker")} Road");
                 Assert.Contains("BafangDisplaySettingsRead successfully", app.DoUntil("tap Read display", "BafangDisplaySettingsRead"));
                 var modes = app.Display.Display.GetRegister(0x11);
-                app.Do($"type {app.Num("Low battery protection", "entry")} 20");
+                // what the display holds is valid for the controller as it is
+                Assert.Contains("dealer write OK", app.DoUntil("tap Write to controller", "dealer write"));
+                Assert.Equal(modes[3], app.Display.Display.Bafang.Blocks[0x52][0]);
+                app.Do($"type {app.Num("Low battery protection", "entry")} 22");
                 Assert.Contains("dealer write OK", app.DoUntil("tap Write to controller", "dealer write"));
                 Assert.Contains("Modes write successfully", app.DoUntil("tap Write display", "Modes write"));
-                // the road mode's basic block ("16 52 18 data sum") opens register 0x11; 20 V is its first data byte
+                // the road mode's basic block ("16 52 18 data sum") opens register 0x11; 22 V is its first data byte
                 var written = app.Display.Display.GetRegister(0x11);
-                Assert.Equal(new byte[] { 0x16, 0x52, 0x18, 20 }, written.Take(4));
+                Assert.Equal(new byte[] { 0x16, 0x52, 0x18, 22 }, written.Take(4));
                 Assert.Equal(modes.Skip(28), written.Skip(28));
-                Assert.True(TypeAndPress("Low battery protection", "19", "Read display", () => app.Value(app.Num("Low battery protection", "entry")) == "20"));
-                Assert.Equal(20, app.Display.Display.Bafang.Blocks[0x52][0]);
+                Assert.True(TypeAndPress("Low battery protection", "19", "Read display", () => app.Value(app.Num("Low battery protection", "entry")) == "22"));
+                Assert.Equal(22, app.Display.Display.Bafang.Blocks[0x52][0]);
             }
             finally
             {

@@ -79,8 +79,9 @@ namespace SydeLio.Tests
                     .Select(f => (f.Request[2], BinaryPrimitives.ReadInt32BigEndian(f.Request.AsSpan(3)), BinaryPrimitives.ReadInt32BigEndian(f.Request.AsSpan(7)))).ToList();
                 Assert.True(app.WaitFor(() => Sent().Contains(((byte)4, 0, 0)), 40), "no arrival was sent: " + string.Join(" ", Sent()));
                 Assert.Contains("You have arrived at the destination!", app.Do("show"));
-                // aside, the next instruction is the route's start: all of its own leg is still to ride
+                // aside, the next instruction is the route's start, 50 m away on the ground: all of its own leg is still to ride
                 var aside = Sent().First(f => f.Sign == 0);
+                Assert.Equal(50, aside.Distance);
                 Assert.Equal((int)((aside.Distance + route) / 5), aside.Seconds);
                 app.Do("tap Quit");
             }

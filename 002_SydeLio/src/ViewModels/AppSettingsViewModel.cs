@@ -395,9 +395,9 @@ namespace SydeLio.ViewModels
                 {
                     _altitudeAccuracyThreshold = value;
                     // The text is in the user's display unit; GetAltitudeReverse turns it back
-                    // into the stored unit, and the result is truncated to an int.
+                    // into the stored unit, and the result is rounded to the nearest int.
                     var temp = UnitsModel.GetAltitudeReverse(int.Parse(_altitudeAccuracyThreshold));
-                    MySettings.Default.AltitudeAccuracyThreshold = (int)temp;
+                    MySettings.Default.AltitudeAccuracyThreshold = (int)Math.Round(temp);
                     Log.Debug($"Saved AltitudeAccuracy from {value} to  {temp}");
                     StoredSettings.Save();
                     OnPropertyChanged();

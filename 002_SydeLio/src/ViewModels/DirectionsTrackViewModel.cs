@@ -46,6 +46,9 @@ namespace SydeLio.ViewModels
             return Vector2.Distance(posv, projection);
         }
 
+        // a spherical Mercator length is the ground length divided by cos(latitude)
+        private float GroundScale(Position gpsLoc) => (float)Math.Cos(gpsLoc.Latitude * Math.PI / 180);
+
         private Vector2 FromSphMerc(Tuple<double, double> t)
         {
             return new Vector2((float)t.Item1, (float)t.Item2);
@@ -106,8 +109,8 @@ namespace SydeLio.ViewModels
             // distance from the phone to the path's last point, for the destination check
             Position gpsLoc = LocationService.Instance.Position;
             double[] last = CurrentPath.Coordinates[CurrentPath.Coordinates.Length - 1];
-            _lastDistance = (int)Vector2.Distance(FromSphMerc(SphericalMercator.FromLonLat(gpsLoc.Longitude, gpsLoc.Latitude).ToTuple()),
-                FromSphMerc(SphericalMercator.FromLonLat(last[0], last[1]).ToTuple()));
+            _lastDistance = (int)(Vector2.Distance(FromSphMerc(SphericalMercator.FromLonLat(gpsLoc.Longitude, gpsLoc.Latitude).ToTuple()),
+                FromSphMerc(SphericalMercator.FromLonLat(last[0], last[1]).ToTuple())) * GroundScale(gpsLoc));
         }
 
         public void SetFromGraphHopper(GraphHopperPath graphHopperPath)
@@ -122,7 +125,7 @@ namespace SydeLio.ViewModels
             var insv = SphericalMercator.FromLonLat(ghp.Coordinates[ghi.Interval[0]][0], ghp.Coordinates[ghi.Interval[0]][1]);
             var distance = Vector2.Distance(
                     new Vector2((float)posv.Item1, (float)posv.Item2),
-                    new Vector2((float)insv.Item1, (float)insv.Item2));
+                    new Vector2((float)insv.Item1, (float)insv.Item2)) * GroundScale(gpsLoc);
             // Beyond 100 m the distance is rounded to the nearest 50 (e.g. 137 becomes 150);
             // nearer ones to the nearest 10 (e.g. 84 becomes 80).
             if (distance > 100)
