@@ -125,10 +125,14 @@ namespace SydeLio.Controls
             }
             else if (propertyName == ItemsSourceProperty.PropertyName)
             {
-                // Replacing the lists can clear or move each picker's selection, and the handlers
-                // then write the item at the new index back into Road and OffRoad.
+                // Replacing the lists can clear or move each picker's selection, so the bound
+                // selections are taken first and applied again once the new list is in place.
+                var road = Road;
+                var offRoad = OffRoad;
                 pickerRoad.ItemsSource = ItemsSource;
                 pickerOffRoad.ItemsSource = ItemsSource;
+                pickerRoad.SelectedItem = road;
+                pickerOffRoad.SelectedItem = offRoad;
             }
             else if (propertyName == RoadProperty.PropertyName)
             {
