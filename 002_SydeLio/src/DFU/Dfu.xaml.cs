@@ -230,7 +230,7 @@ namespace SydeLio.DFU
             if (service2 == null)
             {
                 Util.ToastAlert("Update service not available for " + deviceName);
-                return;
+                throw new Exception("Update service not available for " + deviceName);
             }
 
 
@@ -356,10 +356,10 @@ namespace SydeLio.DFU
                     else
                     {
                         Utils.Log.Debug("CRC does not match!");
-                        // On the last failed attempt the device is disconnected and the method
-                        // returns without an exception, so SendFirmware still runs after it.
+                        // On the last failed attempt the device is disconnected and an exception
+                        // ends the update, so SendFirmware does not run after it.
                         await CrossBluetoothLE.Current.Adapter?.DisconnectDeviceAsync(device);
-                        return;
+                        throw new Exception("Init packet CRC does not match");
                     }
                 }
                 else
@@ -389,12 +389,13 @@ namespace SydeLio.DFU
             Utils.Log.Debug($"Before starting data object info received (Max size = {objectSize}, Offset = {info.offset}, CRC = {info.CRC32})");
             uint offsetCrc = GetCrcToOffset(file, info.offset);
             var crc = new CRC32();
-            // If the device CRC does not match the local prefix, the offset goes back one object
-            // size and is clamped at zero. The local CRC is then recomputed to that point.
+            // If the device CRC does not match the local prefix, the offset goes back to the start
+            // of the object that holds it and is clamped at zero. The local CRC is then recomputed
+            // to that point.
             if (offsetCrc != info.CRC32)
             {
                 Utils.Log.Debug($"CRC before starting not equal offset={info.offset} localCrc={offsetCrc} remoteCrc={info.CRC32}");
-                info.offset -= info.maxSize;
+                info.offset = ((info.offset - 1) / info.maxSize) * info.maxSize;
                 if (info.offset < 0)
                     info.offset = 0;
                 offsetCrc = GetCrcToOffset(file, info.offset);
@@ -403,7 +404,7 @@ namespace SydeLio.DFU
             //The file(firmware) must be separated into the objects
             int currentObjectSize = (int)firmwareSize - info.offset;
             currentObjectSize = Math.Min(currentObjectSize, objectSize);
-            if (currentObjectSize > 0)
+            if (currentObjectSize > 0 && info.offset % objectSize == 0)
             {
                 //creation of a new data object
                 await CreateCommand(controlPoint, SecureDFUObjectType.NRF_DFU_OBJ_TYPE_DATA, currentObjectSize);
@@ -489,7 +490,7 @@ namespace SydeLio.DFU
                     int retryObjSize = objectSize;
                     // Rounds down to the start of the object. With objectSize 4096, offset 5000
                     // gives 4096, and the local CRC is rebuilt to that point.
-                    int retryOffset = ((info.offset / objectSize) * objectSize);
+                    int retryOffset = (((info.offset - 1) / objectSize) * objectSize);
                     if (retryOffset + objectSize > firmwareSize)
                     {
                         retryObjSize = (int)(firmwareSize - retryOffset);
