@@ -166,6 +166,8 @@ namespace SydeLio
             _lastNavigationSend = DateTime.Now;
 
             NavigationDataModel nav = Track.GetNavigationData();
+            if (nav == null)
+                return;
 
             // Fixed 40-byte frame: byte 0 is the sign, bytes 1-4 the distance to next, bytes 5-8
             // the seconds remaining, and from byte 9 up to 31 ASCII characters of street name,
