@@ -16,7 +16,9 @@ namespace SydeLio.Extensions
 
         public object ConvertBack(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            return System.TimeSpan.Parse((string)value).Milliseconds;
+            string[] parts = ((string)value).Split(':');
+            return (long.Parse(parts[0], System.Globalization.CultureInfo.InvariantCulture) * 60L
+                + long.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture)) * 1000L;
         }
     }
 }
