@@ -103,9 +103,9 @@ namespace SydeLio.Models
         {
             get
             {
-                // Unlike Speed, MaxSpeed and AvgSpeed divide by KM_TO_MILES, so these two convert
-                // in the opposite direction to Speed.
-                return MySettings.Default.IsMiles ? _maxSpeed / MySettings.KM_TO_MILES : _maxSpeed; 
+                // Like Speed, MaxSpeed and AvgSpeed multiply by KM_TO_MILES, so these two convert
+                // in the same direction as Speed.
+                return MySettings.Default.IsMiles ? _maxSpeed * MySettings.KM_TO_MILES : _maxSpeed; 
             }
             set
             {
@@ -117,7 +117,7 @@ namespace SydeLio.Models
         {
             get
             {
-                return MySettings.Default.IsMiles ? _avgSpeed / MySettings.KM_TO_MILES : _avgSpeed; 
+                return MySettings.Default.IsMiles ? _avgSpeed * MySettings.KM_TO_MILES : _avgSpeed; 
             }
             set
             {
