@@ -355,7 +355,7 @@ namespace SydeLio.Models
             ParsePreUnitCommonFields(headers_dict, line);
             String[] data = line.Split(";");
             string temp = data[headers_dict["DateTime"]];
-            this.DateTime = DateTime.ParseExact(temp, "yyyy-MM-ddTHH:mm:ss.fff", null);
+            this.DateTime = DateTime.ParseExact(temp, "yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -368,7 +368,7 @@ namespace SydeLio.Models
 
             String[] data = line.Split(";");
             string temp = data[headers_dict["Date"]] + "T" + data[headers_dict["Time"]];
-            this.DateTime = DateTime.ParseExact(temp, "yyyy-MM-ddTHH:mm:ss.fff", null);
+            this.DateTime = DateTime.ParseExact(temp, "yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -409,7 +409,7 @@ namespace SydeLio.Models
             this.Distance = double.Parse(data[headers_dict["Distance(km)"]], CultureInfo.InvariantCulture);
             this.Altitude = double.Parse(data[headers_dict["Altitude(m)"]], CultureInfo.InvariantCulture);
             string temp = data[headers_dict["Date"]] + "T" + data[headers_dict["Time(HH:mm:ss.fff)"]];
-            this.DateTime = DateTime.ParseExact(temp, "yyyy-MM-ddTHH:mm:ss.fff", null);
+            this.DateTime = DateTime.ParseExact(temp, "yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture);
             if (data[headers_dict["SpeedGPS(km/h)"]] != "")
             {
                 // The file holds km/h; dividing by MpsToKph stores it back in metres per second.
