@@ -106,8 +106,8 @@ namespace SydeLio.Models
             IsDistanceUnitDecimalChanged = (dist1 == dist2) ? false : true;
         }
         /// <summary>
-        /// MaxSpeed and MaxWatts are set to 0 here, but their setters keep the maximum, so earlier
-        /// peaks survive a Reset. The acceleration values and ElapsedTicks are not touched.
+        /// MaxSpeed and MaxWatts are cleared to 0 here through their backing fields, since their
+        /// setters keep the maximum. The acceleration values and ElapsedTicks are not touched.
         /// </summary>
         public void Reset()
         {
@@ -115,8 +115,8 @@ namespace SydeLio.Models
             RunningTime = 0;
             Energy = 0;
             Distance = 0;
-            MaxSpeed = 0;
-            MaxWatts = 0;
+            _maxSpeed = 0;
+            _maxWatts = 0;
             ElevationGain = 0;
         }
     }
