@@ -77,7 +77,7 @@ namespace SydeLio.Models
         public string MaxAccelerationMaxSpeedStr => GetAccelerationString(MaxAccelerationMaxSpeed);
 
         [Ignore]
-        public double ElevationGainByUnit => UnitsModel.GetDistance(ElevationGain);
+        public double ElevationGainByUnit => UnitsModel.GetAltitude(ElevationGain);
         /// <summary>
         /// Values are milliseconds shown as seconds with one decimal: 3456 ms shows "3.4"
         /// (truncated, not rounded). Positive infinity means not reached and shows "-.-".
