@@ -101,8 +101,8 @@ namespace SydeLio.ModelsApi
             this.ble_avg_read_time_ms = (int)MessageService.BLELogger.AverageRead;
             this.ble_avg_round_trip_time_ms = (int)MessageService.BLELogger.AverageRTT;
             this.remarks = model.Remarks?.Trim();
-            // GetRange throws if RttHistory holds fewer than MaxLengthMsgsToSend items.
-            this.ble_connection_stats = MessageService.BLELogger.RttHistory.GetRange(0, MessageService.BLELogger.MaxLengthMsgsToSend);
+            // Takes at most MaxLengthMsgsToSend items, fewer when RttHistory holds fewer.
+            this.ble_connection_stats = MessageService.BLELogger.RttHistory.GetRange(0, Math.Min(MessageService.BLELogger.RttHistory.Count, MessageService.BLELogger.MaxLengthMsgsToSend));
             this.hw_version = model.HardwareVersion;
             this.fw_build_type = model.BuildType;
             this.light_sensor_lowest_mv = model.LowestLight;
