@@ -40,7 +40,7 @@ namespace SydeLio.ModelsGraphHopper
             }
             if (end < 0)
             {
-                end = this.Coordinates.Length - 1;
+                end = this.Coordinates.Length;
             }
             // If start >= end, no point is visited, bbox stays null, and the next line throws.
             for (int i = start; i < end; i++)
