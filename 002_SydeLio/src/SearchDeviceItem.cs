@@ -226,7 +226,10 @@ namespace SydeLio
         public void UpdateFromAdvertising(DeviceDB device)
         {
             SignalRssi = device.Rssi;
-            FwVersion = device.FwVersion;
+            if (device.FwVersion != 0)
+            {
+                FwVersion = device.FwVersion;
+            }
 
             UpdateDeviceName(device.DeviceName);
         }
