@@ -57,7 +57,7 @@ namespace SydeLio.Services
         internal List<DeviceAuthenticatedDB> GetDeviceAuthenticated()
         {
             var devices = Connection?.Table<DeviceAuthenticatedDB>().ToList();
-            Util.sendInfoLogMessage($"Get all authenticated devices count={devices.Count}");
+            Util.sendInfoLogMessage($"Get all authenticated devices count={devices?.Count}");
             return devices;
         }
 
