@@ -71,7 +71,7 @@ namespace SydeLio.Services
             {
                 // App trips copy AvgEfficiency and TotalTime from their summary. Only trips that
                 // have a summary row get updated.
-                var trips = Connection?.Query<TripListDB>("SELECT t.KeyId, t.DateTime, s.TotalTime as Time, t.Distance, t.Name, t.TripType, s.AvgEfficiency FROM TripListDB as t, TripSummaryDB as s where t.KeyId = s.KeyId");
+                var trips = Connection?.Query<TripListDB>("SELECT t.KeyId, t.DateTime, s.TotalTime as Time, t.Distance, t.Name, t.TripType, t.DeviceMac, s.AvgEfficiency FROM TripListDB as t, TripSummaryDB as s where t.KeyId = s.KeyId");
                 foreach (var trip in trips)
                 {
                     UpdateTripList(trip);
@@ -80,7 +80,7 @@ namespace SydeLio.Services
                 // Display trips compute efficiency from the raw frame values scaled by their
                 // ratios, as energy*energyRatio / distance / distanceRatio. A zero TripDistance
                 // gives no usable value.
-                var tripDisplay = Connection?.Query<TripListDB>("SELECT t.KeyId, t.DateTime, t.Time, t.Distance, t.Name, t.TripType, (d.TripEnergy * ? / d.TripDistance / ?) as AvgEfficiency FROM TripListDB as t, TripDisplayStatsDetailsDB as d where t.KeyId = d.KeyId", Frame.DisplayStatsId0BV02.TripEnergy.Ratio, Frame.DisplayStatsId0BV02.TripDistance.Ratio);
+                var tripDisplay = Connection?.Query<TripListDB>("SELECT t.KeyId, t.DateTime, t.Time, t.Distance, t.Name, t.TripType, t.DeviceMac, (d.TripEnergy * ? / d.TripDistance / ?) as AvgEfficiency FROM TripListDB as t, TripDisplayStatsDetailsDB as d where t.KeyId = d.KeyId", Frame.DisplayStatsId0BV02.TripEnergy.Ratio, Frame.DisplayStatsId0BV02.TripDistance.Ratio);
                 foreach (var trip in tripDisplay)
                 {
                     UpdateTripList(trip);
