@@ -77,7 +77,7 @@ namespace SydeLio.Services
 
             // These display models get an extra warning after a successful update, shown once the
             // progress dialog is closed.
-            if (_item.ApiModel.device_model == "DM02" || _item.ApiModel.device_model == "DM02C")
+            if (_item?.ApiModel?.device_model == "DM02" || _item?.ApiModel?.device_model == "DM02C")
             {
                 // The alert runs on the main thread, since DFU events may arrive on another
                 // thread.
