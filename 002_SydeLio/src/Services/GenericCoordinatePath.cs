@@ -56,7 +56,7 @@ namespace SydeLio.Services
 			if (start < 0)
 			{
 				start = 0;
-				end = Coordinates.Length - 1;
+				end = Coordinates.Length;
 			}
 			for (int i = start; i < end; i++)
 			{
