@@ -257,35 +257,40 @@ namespace SydeLio.Services
                 Acr.UserDialogs.UserDialogs.Instance.ShowLoading(reqBuffer.LoadingMessage);
             }
 
-            foreach (var request in commands)
+            try
             {
-                bool isWriteOneOk = false;
-                // Each request is tried up to RetriesNumber times and stops at the first valid
-                // reply. If RetriesNumber is zero, nothing is sent and the request counts as
-                // failed.
-                for (int i = 0; i < reqBuffer.RetriesNumber; ++i)
+                foreach (var request in commands)
                 {
-                    Log.Debug($"Request bulk try {i}");
-                    request.Result = await Request(request);
-
-                    MessageService.SendLog(request, request.Result);
-
-                    if (Utils.RequestHelpers.RequestHelper.IsValidOneRequestBulk(request, request.Result, reqBuffer.MessageType))
+                    bool isWriteOneOk = false;
+                    // Each request is tried up to RetriesNumber times and stops at the first valid
+                    // reply. If RetriesNumber is zero, nothing is sent and the request counts as
+                    // failed.
+                    for (int i = 0; i < reqBuffer.RetriesNumber; ++i)
                     {
-                        reqBuffer.IncreaseCompletedRequests();
-                        isWriteOneOk = true;
-                        break;
+                        Log.Debug($"Request bulk try {i}");
+                        request.Result = await Request(request);
+
+                        MessageService.SendLog(request, request.Result);
+
+                        if (Utils.RequestHelpers.RequestHelper.IsValidOneRequestBulk(request, request.Result, reqBuffer.MessageType))
+                        {
+                            reqBuffer.IncreaseCompletedRequests();
+                            isWriteOneOk = true;
+                            break;
+                        }
                     }
+
+                    // A failed request ends the batch only when StopAfterFirstError is set. Otherwise
+                    // the remaining requests are still sent.
+                    if (!isWriteOneOk && reqBuffer.StopAfterFirstError) { break; };
                 }
-
-                // A failed request ends the batch only when StopAfterFirstError is set. Otherwise
-                // the remaining requests are still sent.
-                if (!isWriteOneOk && reqBuffer.StopAfterFirstError) { break; };
             }
-
-            if (reqBuffer.ShowLoading)
+            finally
             {
-                Acr.UserDialogs.UserDialogs.Instance.HideLoading();
+                if (reqBuffer.ShowLoading)
+                {
+                    Acr.UserDialogs.UserDialogs.Instance.HideLoading();
+                }
             }
 
             stopwatch.Stop();
