@@ -362,11 +362,11 @@ public class CommunicationTask
                             Languages.AppResources.ControllerRatedVoltageDecodeError);
                         break;
                     case "ForwardAsiRatedRpmRead":
-                        // ReadForwardAsi returns null if parsing threw, which makes this
-                        // dereference throw inside the async handler. The lock warning is shown
-                        // only when the protocol is not SciBaf.
+                        // ReadForwardAsi returns null if parsing threw, in which case no lock
+                        // warning is shown. The lock warning is shown only when the protocol is
+                        // not SciBaf.
                         if (ReadForwardAsi(message, DBKey.ASI_RATED_RPM,
-                            Languages.AppResources.ControllerRatedVoltageDecodeError).IsAsiLocked == AsiLockedStatus.Locked
+                            Languages.AppResources.ControllerRatedVoltageDecodeError)?.IsAsiLocked == AsiLockedStatus.Locked
                             && MySettings.Default.MotorProtocol != MotorProtocol.SciBaf
                            )
                             Util.ToastAlert(Languages.AppResources.ControllerASILockedError);
