@@ -40,7 +40,8 @@ namespace SydeLio.Utils.Extensions.HttpContentExtensions
                 copyTask =>
                 {
                     fileStream.Close();
-                });
+                    return copyTask;
+                }).Unwrap();
             }
             catch (Exception e)
             {
