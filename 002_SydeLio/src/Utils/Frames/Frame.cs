@@ -528,9 +528,9 @@ namespace SydeLio.Utils.Frames
             public static readonly FrameItemEggProtocol ThrottleMaxPower = new FrameItemEggProtocol(startByte: 8, startBit: 16, mask: 0, scaling: 1, 0, 4);
             public static readonly FrameItemEggProtocol PasMaxPower = new FrameItemEggProtocol(startByte: 11, startBit: 16, mask: 0, scaling: 1, 0, 5);
             public static readonly FrameItemEggProtocol ThrottleMaxSpeed = new FrameItemEggProtocol(startByte: 14, startBit: 16, mask: 0, scaling: 1, 0, 6);
-            public static readonly FrameItemEggProtocol PasMaxSpeed = new FrameItemEggProtocol(startByte: 14, startBit: 16, mask: 0, scaling: 1, 0, 7);
-            public static readonly FrameItemEggProtocol RegenRatio = new FrameItemEggProtocol(startByte: 14, startBit: 16, mask: 0, scaling: 1, 0, 8);
-            public static readonly FrameItemEggProtocol FieldWeakening = new FrameItemEggProtocol(startByte: 14, startBit: 16, mask: 0, scaling: 1, 0, 9);
+            public static readonly FrameItemEggProtocol PasMaxSpeed = new FrameItemEggProtocol(startByte: 17, startBit: 16, mask: 0, scaling: 1, 0, 7);
+            public static readonly FrameItemEggProtocol RegenRatio = new FrameItemEggProtocol(startByte: 20, startBit: 16, mask: 0, scaling: 1, 0, 8);
+            public static readonly FrameItemEggProtocol FieldWeakening = new FrameItemEggProtocol(startByte: 23, startBit: 16, mask: 0, scaling: 1, 0, 9);
         }
 
         /// <summary>
