@@ -38,7 +38,7 @@ namespace SydeLio.Utils.Requests
         /// Used in two ways: wrapped for pass-through by ForwardAsiSpeedRead, and sent unwrapped by
         /// RawAsiSpeedRead.
         /// </summary>
-        public static byte[] asiSpeedRead = new byte[] { 0x01, 0x03, 0x01, 0x04, 0x00, 0xC4, 0x37 };
+        public static byte[] asiSpeedRead = new byte[] { 0x01, 0x03, 0x01, 0x04, 0x00, 0x01, 0xC4, 0x37 };
         /// <summary>
         /// Built with the Extension.HexBytes helper from a space-separated hex string. It is sent
         /// as is by RawAsiVersionRead with AddCrc = false, so any trailing check bytes it needs
