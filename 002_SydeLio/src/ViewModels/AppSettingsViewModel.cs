@@ -40,7 +40,7 @@ namespace SydeLio.ViewModels
         /// without touching the stored number.
         /// </summary>
         string _altitudeAccuracyThreshold = MySettings.Default.AltitudeAccuracyThreshold.ToString();
-        string _tripStartMovingThreshold = StoredSettings.TripStartMovingThreshold.ToString();
+        string _tripStartMovingThreshold = UnitsModel.GetSpeed(StoredSettings.TripStartMovingThreshold).ToString();
         string _rangeAdaptibilityFactor = MySettings.Default.RangeAdaptibilityFactor.ToString();
         bool checkEfficiency = MySettings.GraphLinesMap[GraphLine.Efficiency].IsVisible;
         bool checkPower = MySettings.GraphLinesMap[GraphLine.Power].IsVisible;
