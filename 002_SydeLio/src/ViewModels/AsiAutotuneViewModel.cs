@@ -74,6 +74,7 @@ namespace SydeLio.ViewModels
 
 		// features
 		private short _motorFeatures;
+		private bool _motorFeaturesRead;
 
 		private async void Next()
 		{
@@ -117,6 +118,11 @@ namespace SydeLio.ViewModels
 			else if (_procedureStep == AutotuneProcedureStep.SpinningTest)
 			{
 				var tcs = new TaskCompletionSource<bool>();
+				if (!_motorFeaturesRead)
+				{
+					SendSpinningAutotuneReads();
+					return;
+				}
 				if (FlipMotorSpinDirection)
 				{
 					// Only bit 0 of the features word is changed here. The other bits come from
@@ -268,6 +274,7 @@ namespace SydeLio.ViewModels
 
 				var motorFeaturesBytes = reqBuffer.Models[1].Result.ReceiveBytes;
 				_motorFeatures = (short)(motorFeaturesBytes[3] * 256 + motorFeaturesBytes[4]);
+				_motorFeaturesRead = true;
 				_spinningTestModel.FlipMotorSpinDirection = (_motorFeatures & 0x0001) != 0;
 				RefreshSpinningValues();
 			};
@@ -350,6 +357,10 @@ namespace SydeLio.ViewModels
 			}
 			// The save is sent once without awaiting a result, so Finish becomes available even if
 			// the controller does not confirm the save.
+			if (MySettings.Default.MotorProtocol == 11)
+			{
+				MessageService.SendOnce(Request.ForwardAsiPasswordLunaWrite);
+			}
 			MessageService.SendOnce(Request.ForwardAsiSaveToFlashWrite);
 			IsFinishEnabled = true;
 		}
