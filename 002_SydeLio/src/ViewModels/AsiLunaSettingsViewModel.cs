@@ -402,10 +402,13 @@ namespace SydeLio.ViewModels
 				RetriesNumber = 3,
 				PostAction = (_, reqBuffer) =>
 				{
-					// This runs whether or not the request completed, so the list value and the
-					// save-to-flash gate get updated even after a failed write.
-					_mainVM.UpdateParamValue(Address, _model.Value);
-					_successfulWrite = true;
+					// This runs whether or not the request completed; the list value and the
+					// save-to-flash gate are updated only after a completed write.
+					if (reqBuffer.IsCompleted)
+					{
+						_mainVM.UpdateParamValue(Address, _model.Value);
+						_successfulWrite = true;
+					}
 					Util.ToastResult($"Asi Parameter {Address} Write", reqBuffer.IsCompleted);
 				}
 			};
