@@ -145,7 +145,7 @@ namespace SydeLio.ViewModels
                     StoredSettings.Save();
                     // A fresh model clears subject and description; its initializer fills Email
                     // from the current user again.
-                    EnquiryModel = new CustomerSupportEnquiryViewModel();
+                    MainThread.BeginInvokeOnMainThread(() => EnquiryModel = new CustomerSupportEnquiryViewModel());
                 }
 
                 // The toast is shown for both results; the result flag decides success or failure
