@@ -1,5 +1,6 @@
 using SydeLio.Utils;
 using SydeLio.Utils.DBCaches;
+using SydeLio.Utils.Frames;
 using SydeLio.Utils.Texts;
 using Xunit;
 
@@ -52,8 +53,11 @@ namespace SydeLio.Tests
             Assert.Equal("40", app.Value(app.Num("Max speed off-road (km/h)", "entry")));
 
             app.Do($"type {Road} 30");
+            // a voltage whose hundredths are not exact in binary is taken and written as typed
+            app.Do($"type {app.Num(T("Voltage0Symbols"), "entry")} 33.16");
             Assert.Contains(T("ToastDisplaySettingsWrite") + " successfully", app.Do("tap Write"));
             changed[6] = 30;
+            BitConverter.GetBytes((ushort)3316).CopyTo(changed, Frame.DisplaySettingsId29.Battery1VoltageLevelLow.Offset);
             Assert.Equal(changed, display.GetRegister(Settings));
             app.Do($"type {Road} 25");
             app.Do("tap Read");

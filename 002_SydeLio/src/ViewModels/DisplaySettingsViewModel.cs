@@ -1064,14 +1064,14 @@ namespace SydeLio.ViewModels
 
         /// <summary>
         /// Turns a decimal string into the two raw bytes the frame expects. The value is divided by
-        /// the step and cast to ushort, which drops any fraction. For example, 42.5 / 0.01 = 4250
+        /// the step and rounded to the nearest ushort. For example, 42.5 / 0.01 = 4250
         /// (0x109A) becomes { 0x9A, 0x10 } on a little-endian device. The step comes from the
         /// "DisplaySettingsFirmware" feature check, not from IsNewFrame.
         /// </summary>
         public byte[] GetUshort(string value)
         {
             var bitValue = FirmwareVersionUtils.IsFeatureCompatible("DisplaySettingsFirmware") ? 0.01 : 0.001;
-            return BitConverter.GetBytes((ushort)(double.Parse(value) / bitValue));
+            return BitConverter.GetBytes((ushort)Math.Round(double.Parse(value) / bitValue));
         }
 
         /// <summary>
@@ -1161,7 +1161,7 @@ namespace SydeLio.ViewModels
         internal void ValidateUShortMillies(string value)
         {
             var val = double.Parse(value);
-            var dig = (val * 10000) % 10;
+            var dig = ((decimal)val * 10000) % 10;
             // These are the largest values that still fit in a ushort after scaling. 655.35 / 0.01
             // = 65535 for the new frame, and 65.535 / 0.001 = 65535 for the old one. IsNewFrame
             // must therefore be set before any battery field is assigned.
