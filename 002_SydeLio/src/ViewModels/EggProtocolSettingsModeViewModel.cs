@@ -151,10 +151,10 @@ namespace SydeLio.ViewModels
                 int pos = 2 + 3 * i;
                 data[pos] = (byte)(item.Address % 256);
                 short val = GetEggProtocolValue(item);
-                // Division and remainder on a negative short give negative parts, so only
-                // non-negative values round-trip through these two bytes.
-                data[pos + 1] = (byte)(val / 256);
-                data[pos + 2] = (byte)(val % 256);
+                // High and low bytes of the two's-complement value, so negative values
+                // round-trip through these two bytes as well.
+                data[pos + 1] = (byte)((val >> 8) & 0xFF);
+                data[pos + 2] = (byte)(val & 0xFF);
                 i++;
             }
             return data;
