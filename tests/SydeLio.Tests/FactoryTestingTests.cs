@@ -19,8 +19,15 @@ namespace SydeLio.Tests
             // (the page shows live link statistics, so each command here waits the launcher's longest settle)
             app.Do($"tap {app.Num("Status", "button")}"); // reads the flash modules' status
             var shown = app.Phone.Targets[app.Num("Voltage", "label", 1) - 1].Text; // what the display reports, as the source's meter would
-            app.Do($"type {app.Num("Voltage (V)", "entry")} {shown}");
-            Assert.Contains("Voltage calibration successfully", app.DoUntil("tap Calibrate", "Voltage calibration"));
+            using (var log = app.RecordFrames())
+            {
+                // a source too far from the display's reading sends nothing
+                app.Do($"type {app.Num("Voltage (V)", "entry")} {double.Parse(shown) * 10}");
+                app.Do("tap Calibrate");
+                app.Do($"type {app.Num("Voltage (V)", "entry")} {shown}");
+                Assert.Contains("Voltage calibration successfully", app.DoUntil("tap Calibrate", "Voltage calibration"));
+                Assert.Single(log.Requests, "2E0F");
+            }
             app.Do($"tap {app.Num("Connector", "row")}");
             app.Do($"pick {app.Num("Display model", "picker")} SW102");
             // sending waits for enough link statistics (messages or connection time, the server's thresholds)

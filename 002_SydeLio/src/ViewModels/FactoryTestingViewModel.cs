@@ -388,7 +388,7 @@ namespace SydeLio.ViewModels
                 return;
             }
             
-            if (double.TryParse(VoltageSource, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out double voltageSource))
+            if (double.TryParse(VoltageSource, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.CurrentCulture, out double voltageSource))
             {
                 // The factor is rounded to 4 decimals so that scaling by 10000 below gives a whole
                 // number; e.g. 48.0 V source over 47.2 V read gives 1.0169, sent as 10169.
@@ -411,28 +411,28 @@ namespace SydeLio.ViewModels
                 else
                 {
                     Log.Debug($"Voltage factor outside uint16 range!");
+                    return;
                 }
             }
             else
             {
                 Util.sendInfoLogMessage($"VoltageSource '{VoltageSource}' couldn't be parsed to a double.");
+                return;
             }
 
-            // This request is sent even when parsing or the range check failed, and then it
-            // carries a ratio of 0.
+            // This request is sent only when parsing and the range check succeeded.
             MessageService.SendOnce(Request.VoltageRatioId0FV01, Utils.FrameHelpers.FrameHelper.GetUShortBytes(voltageRatio));
             Util.sendInfoLogMessage($"Calibration value: {voltageRatio}, {voltageSource}, {MySettings.Default.LatestVoltageRead}");
         }
 
         internal void ValidateUShortMillies(string value)
         {
-            // This uses the current culture, unlike the invariant-culture parse in the calibration
-            // step, so a comma decimal can be accepted here but rejected there.
+            // This uses the current culture, as does the parse in the calibration step.
             var volts = double.Parse(value);
 
             // Only whole hundredths of a volt pass, so the value fits in 16 bits as units of 10
             // mV; 655.35 V is the largest such value (65535).
-            if ((volts * 1000) % 10 != 0) throw new Exception("Invalid decimals");
+            if (((decimal)volts * 1000) % 10 != 0) throw new Exception("Invalid decimals");
             if (volts < 0 || volts > 655.35) throw new Exception("Value outside of boudaries");
         }
 
