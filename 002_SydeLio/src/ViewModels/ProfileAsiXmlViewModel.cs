@@ -41,7 +41,7 @@ namespace SydeLio.ViewModels
             Profile = profile;
             // Only the first attached file is used; missing profile, list or file leave the URL
             // and path null via the null-conditional chain.
-            var file = Profile?.settings_files?[0]?.file;
+            var file = Profile?.settings_files?.FirstOrDefault()?.file;
             FileURL = file?.file;
             AsiParamsVM = new AsiParametersListViewModel(nav);
             FileFullPath = FileHandler.GetFullFilePath(file?.file);
