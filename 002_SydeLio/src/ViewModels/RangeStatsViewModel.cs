@@ -78,6 +78,7 @@ namespace SydeLio.ViewModels
                     // been stored yet at this point.
                     BatteryStats = $"{AppResources.BatteryPercent}: {value,3:F0}%, {AppResources.EnergyLowercase}: {BatteryUsed.GetRemainingEnergy((int)value):F0}wh";
                     Log.Debug("BatteryPercentage changed");
+                    SetProperty(ref _batteryPercentage, value);
                     ExecuteLoadRangeStatsCommand();
                 }
                 SetProperty(ref _batteryPercentage, value);
