@@ -271,7 +271,7 @@ namespace SydeLio.ViewModels
         /// </summary>
         bool HasRequestReceivedPositiveReply(RequestModel req)
         {
-            if (req.Result.ReceiveBytes.Length < req.ReceiveLength)
+            if (req.Result?.ReceiveBytes == null || req.Result.ReceiveBytes.Length < req.ReceiveLength)
                 return false;
 
             if (req.Command[0] == 52)
