@@ -105,8 +105,8 @@ namespace SydeLio.Views.AdvancedSettings
         }
 
         /// <summary>
-        /// This is read from the cache once, when the page is built, and is not refreshed by later
-        /// reads on this page. If the extractor yields null, the defaults are used.
+        /// This is read from the cache when the page is built and again on each password read on
+        /// this page. If the extractor yields null, the defaults are used.
         /// </summary>
         public DisplaySettingsFrameModel _lastDisplaySettings = new DisplaySettingsExtractor(DBCache.Get(DBKey.DISPLAY_SETTINGS), 2).DisplaySettings
                                                            ?? Defs.DisplaySettingsDefault;
@@ -154,6 +154,8 @@ namespace SydeLio.Views.AdvancedSettings
                     // The first two bytes of the payload are dropped before the model parses the
                     // frame.
                     LockPassword.FromBinaryFrame(message.ReadBytes.Skip(2).ToArray());
+                    _lastDisplaySettings = new DisplaySettingsExtractor(DBCache.Get(DBKey.DISPLAY_SETTINGS), 2).DisplaySettings
+                                           ?? Defs.DisplaySettingsDefault;
                     // The flag is set before the change notifications so the getters see the new
                     // state; until a read arrives, all three buttons stay hidden.
                     _initialPasswordReadComplete = true;
