@@ -200,18 +200,17 @@ LocalizationResourceManager.Instance["VoltageCalibrationInfo"], LocalizationReso
                 voltageInput = Double.Parse(FullBatteryLevel);
                 // Ratio in units of 1/10000: entering 42.00 with a latest reading of 41.50 gives
                 // 420000 / 41.5 = 10120.48, which Convert rounds to 10120. A result that is NaN,
-                // infinite or over 65535 throws and leaves the ratio at 0.
+                // infinite or over 65535 throws and nothing is sent.
                 voltageRatio = Convert.ToUInt16(voltageInput * 1000 * 10 / MySettings.Default.LatestVoltageRead);
 
             }
             catch (Exception ex)
             {
                 Util.sendInfoLogMessage($"{ex}");
-
+                return;
             }
 
-            // Nothing is sent unless the entered voltage is within 2.5 V of the latest reading. If
-            // parsing failed, voltageInput stays 0, so this check compares the reading against 0.
+            // Nothing is sent unless the entered voltage is within 2.5 V of the latest reading.
             if (Math.Abs(MySettings.Default.LatestVoltageRead - voltageInput) > 2.5)
             {
                 Util.sendInfoLogMessage(String.Format(LocalizationResourceManager.Instance["VoltageCalibrationOutOfBoundaries"],
