@@ -171,6 +171,7 @@ namespace SydeLio.Views
             }
 
             BindingContext = viewModel;
+            GenerateAssistLevelList();
         }
 
         async void UploadButton_Pressed()
