@@ -87,6 +87,7 @@ namespace SydeLio.Views
             double primaryValueToSize = targetSize - 130 - 20 - 40 - 10;
             // The current font is scaled by how far the label height is from the space it may use;
             // a zero label height before layout makes the divisor zero.
+            if (speedValueLabel.Height <= 0) return;
             double primaryValueFontSize = font * maxFontHeight /
                     (speedValueLabel.Height / primaryValueToSize);
 
@@ -331,12 +332,13 @@ namespace SydeLio.Views
 
         protected override bool OnBackButtonPressed()
         {
-            // Returning true keeps the page open; back only stops live processing and
-            // unsubscribes.
+            // Back stops live processing, unsubscribes and closes the page itself, as the
+            // settings tap does.
             base.OnBackButtonPressed();
             WeakReferenceMessenger.Default.Send("StopProcessLive");
 
             UnsubscribeToMessages();
+            Navigation.PopModalAsync();
             return true;
         }
 
