@@ -98,6 +98,7 @@ namespace SydeLio.Views
             // Wait 0.2 s, the length of the 200 ms slide-up, so the page finishes moving off
             // screen before it is popped. Returning false runs this only once.
             Device.StartTimer(TimeSpan.FromSeconds(0.2), () => {
+                WeakReferenceMessenger.Default.Send("StopProcessLive");
                 Navigation.PopModalAsync(false);
                 UnsubscribeToMessages();
                 return false;
