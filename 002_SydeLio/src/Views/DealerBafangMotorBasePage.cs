@@ -311,7 +311,7 @@ namespace SydeLio.Views
         protected void WriteButton_Pressed(object sender, EventArgs e)
         {
             // Nothing is sent when validation fails.
-            var result = _selectedViewModel.ValidInputs();
+            var result = _selectedViewModel?.ValidInputs() ?? false;
             if (!result)
             {
                 DisplayAlert("Alert", "ValidInputs = " + result, "OK");
