@@ -140,8 +140,12 @@ namespace SydeLio.Views
                         .ToArray(), Color.Blue);
                     break;
                 case "GPXPath":
-                    // A cleared GPX track returns here, leaving the old red line in _gpxLayer.
-                    if (_viewModel.GPXPath == null) return;
+                    // A cleared GPX track empties _gpxLayer and returns here.
+                    if (_viewModel.GPXPath == null)
+                    {
+                        UpdatePathLine(_gpxLayer, null, Color.Red);
+                        return;
+                    }
                     UpdatePathLine(_gpxLayer, _viewModel.GPXPath.Coordinates
                         .Select(p =>
                         {
@@ -205,11 +209,11 @@ namespace SydeLio.Views
             if (e.SelectedItem == null)
                 return;
 
-            // Set before AddressEntry.Text is changed. Otherwise the TextChanged handler would
+            // Set after AddressEntry.Text is changed. Otherwise the TextChanged handler would
             // reset the selection it is about to make.
-            _isDestinationSelected = true;
             var addr = AddressList.SelectedItem as GraphHopperLocation;
             AddressEntry.Text = addr.FullAddress;
+            _isDestinationSelected = true;
             _viewModel.SetNavigationState(DirectionsViewModel.NavigationState.Destination);
             ShrinkLocationList();
 
