@@ -198,7 +198,7 @@ namespace SydeLio.Views
             // Inverse of the read mapping: a ratio of 3 * CurrentRatioStep is sent as 3. The cast
             // to byte keeps only the low eight bits of the step count, so the slider range must
             // stay within 255 steps.
-            var data = _viewModel.CurrentRatio / CurrentRatioStep;
+            var data = Math.Round(_viewModel.CurrentRatio / CurrentRatioStep);
             Util.SendAppComandOnce(Request.CurrentRatioId19V01Write, (byte)data);
         }
 
