@@ -121,9 +121,10 @@ namespace SydeLio.Views
                         // bytes after those 2.
                         bool isContentValid = FrameHelper.CheckCRC16(message.ReadBytes, 2);
                         Util.ToastResult(message.Event, isContentValid);
-                        // The model is updated even when the CRC check fails, so a corrupt frame
-                        // still replaces the shown values; the toast is the only sign of failure.
-                        _vm.SetLiveModelFromBinary(message.ReadBytes.Skip(2).ToArray());
+                        // The model is updated only when the CRC check passes; the toast reports
+                        // the result either way.
+                        if (isContentValid)
+                            _vm.SetLiveModelFromBinary(message.ReadBytes.Skip(2).ToArray());
                         break;
                     case "Li2LiveWrite":
                         // A write response counts as successful only when its first byte is 0.
