@@ -30,7 +30,7 @@ namespace SydeLio.Views
             if (App.isDebugMode || State.AppState.Instance.CurrentUser.CanAddSettingsProfile) 
             {
                 // add toolbar item if is not already there
-                if (ToolbarItems.Count > 0 && ToolbarItems[0].Text != CreateNewPrileBtnLabel) 
+                if (ToolbarItems.Count == 0 || ToolbarItems[0].Text != CreateNewPrileBtnLabel) 
                 {
                     // Each appearance re-runs this, and the first-item text check stops a second
                     // "create" item from being added.
