@@ -339,7 +339,7 @@ namespace SydeLio.Services
 
             try
             {
-                result.Content.ReadAsFileAsync(fileFullPathDestination, overwrite);
+                await result.Content.ReadAsFileAsync(fileFullPathDestination, overwrite);
                 Log.Debug("File saved to: " + fileFullPathDestination);
             }
             catch (Exception e)
