@@ -34,7 +34,7 @@ namespace SydeLio.Tests
             var stats = MessageService.BLELogger;
             Assert.True(app.WaitFor(() => stats.RttHistory.Count >= stats.TestingParameters.BleStatsMinModelsCount
                 || stats.ConnectionTimeS >= stats.TestingParameters.BleConnectionTimeS, 60), "the link statistics did not fill up");
-            var serial = "T4-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var serial = "TEST-" + Guid.NewGuid().ToString("N").Substring(0, 8);
             app.Do($"type {app.Num("Serial number", "entry")} {serial}");
 
             var screen = app.DoUntil("tap Send", "== FactoryResultPage ==");
