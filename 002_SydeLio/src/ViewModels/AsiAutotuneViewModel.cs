@@ -105,7 +105,7 @@ namespace SydeLio.ViewModels
 				};
 				// On protocol 11 the password request is sent ahead of every ASI access. This same
 				// pattern is repeated before each read and write in this class.
-				if (MySettings.Default.MotorProtocol == 11)
+				if (MySettings.Default.MotorProtocol == (byte)Enums.BikeProtocol.AsiLuna)
 				{
 					MessageService.SendOnce(Request.ForwardAsiPasswordLunaWrite);
 				}
@@ -164,7 +164,7 @@ namespace SydeLio.ViewModels
 					RefreshSpinningValues();
 					tcs.SetResult(true);
 				};
-				if (MySettings.Default.MotorProtocol == 11)
+				if (MySettings.Default.MotorProtocol == (byte)Enums.BikeProtocol.AsiLuna)
 				{
 					MessageService.SendOnce(Request.ForwardAsiPasswordLunaWrite);
 				}
@@ -227,7 +227,7 @@ namespace SydeLio.ViewModels
 				_staticTestModel.GearRatio = (short) (wheelTeethBytes[3] * 256 + wheelTeethBytes[4]);
 				RefreshStaticValues();
 			};
-			if (MySettings.Default.MotorProtocol == 11)
+			if (MySettings.Default.MotorProtocol == (byte)Enums.BikeProtocol.AsiLuna)
 			{
 				MessageService.SendOnce(Request.ForwardAsiPasswordLunaWrite);
 			}
@@ -278,7 +278,7 @@ namespace SydeLio.ViewModels
 				_spinningTestModel.FlipMotorSpinDirection = (_motorFeatures & 0x0001) != 0;
 				RefreshSpinningValues();
 			};
-			if (MySettings.Default.MotorProtocol == 11)
+			if (MySettings.Default.MotorProtocol == (byte)Enums.BikeProtocol.AsiLuna)
 			{
 				MessageService.SendOnce(Request.ForwardAsiPasswordLunaWrite);
 			}
@@ -357,7 +357,7 @@ namespace SydeLio.ViewModels
 			}
 			// The save is sent once without awaiting a result, so Finish becomes available even if
 			// the controller does not confirm the save.
-			if (MySettings.Default.MotorProtocol == 11)
+			if (MySettings.Default.MotorProtocol == (byte)Enums.BikeProtocol.AsiLuna)
 			{
 				MessageService.SendOnce(Request.ForwardAsiPasswordLunaWrite);
 			}
@@ -384,7 +384,7 @@ namespace SydeLio.ViewModels
 			// Writing 1 to register 481 starts the static test, writing 2 starts the spinning
 			// test, and writing 0 stops whichever test is running.
 			byte[] a = AsiFrameBuilder.BuildMessageWrite((ushort) 481, 1);
-			if (MySettings.Default.MotorProtocol == 11)
+			if (MySettings.Default.MotorProtocol == (byte)Enums.BikeProtocol.AsiLuna)
 			{
 				MessageService.SendOnce(Request.ForwardAsiPasswordLunaWrite);
 			}
@@ -395,7 +395,7 @@ namespace SydeLio.ViewModels
 			IsStartTestButtonEnabled = true;
 			IsNextEnabled = true;
 			byte[] a = AsiFrameBuilder.BuildMessageWrite((ushort) 481, 0);
-			if (MySettings.Default.MotorProtocol == 11)
+			if (MySettings.Default.MotorProtocol == (byte)Enums.BikeProtocol.AsiLuna)
 			{
 				MessageService.SendOnce(Request.ForwardAsiPasswordLunaWrite);
 			}
@@ -424,7 +424,7 @@ namespace SydeLio.ViewModels
 				_staticTestModel.AutotuneRatedMotorRPM = (short) (bytes[77] * 256 + bytes[78]);
 				RefreshStaticValues();
 			};
-			if (MySettings.Default.MotorProtocol == 11)
+			if (MySettings.Default.MotorProtocol == (byte)Enums.BikeProtocol.AsiLuna)
 			{
 				MessageService.SendOnce(Request.ForwardAsiPasswordLunaWrite);
 			}
@@ -437,7 +437,7 @@ namespace SydeLio.ViewModels
 			IsStartTestButtonEnabled = false;
 			IsNextEnabled = false;
 			byte[] a = AsiFrameBuilder.BuildMessageWrite((ushort) 481, 2);
-			if (MySettings.Default.MotorProtocol == 11)
+			if (MySettings.Default.MotorProtocol == (byte)Enums.BikeProtocol.AsiLuna)
 			{
 				MessageService.SendOnce(Request.ForwardAsiPasswordLunaWrite);
 			}
@@ -449,7 +449,7 @@ namespace SydeLio.ViewModels
 			IsStartTestButtonEnabled = true;
 			IsNextEnabled = true;
 			byte[] a = AsiFrameBuilder.BuildMessageWrite((ushort) 481, 0);
-			if (MySettings.Default.MotorProtocol == 11)
+			if (MySettings.Default.MotorProtocol == (byte)Enums.BikeProtocol.AsiLuna)
 			{
 				MessageService.SendOnce(Request.ForwardAsiPasswordLunaWrite);
 			}
@@ -478,7 +478,7 @@ namespace SydeLio.ViewModels
 				}
 				RefreshSpinningValues();
 			};
-			if (MySettings.Default.MotorProtocol == 11)
+			if (MySettings.Default.MotorProtocol == (byte)Enums.BikeProtocol.AsiLuna)
 			{
 				MessageService.SendOnce(Request.ForwardAsiPasswordLunaWrite);
 			}

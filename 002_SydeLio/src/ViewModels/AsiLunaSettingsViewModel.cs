@@ -386,7 +386,7 @@ namespace SydeLio.ViewModels
 				}
 			};
 			// Protocol 11 sends a password write before each read or write request.
-			if (MySettings.Default.MotorProtocol == 11)
+			if (MySettings.Default.MotorProtocol == (byte)Utils.Enums.BikeProtocol.AsiLuna)
 			{
 				MessageService.SendOnce(Request.ForwardAsiPasswordLunaWrite);
 			}
@@ -412,7 +412,7 @@ namespace SydeLio.ViewModels
 					Util.ToastResult($"Asi Parameter {Address} Write", reqBuffer.IsCompleted);
 				}
 			};
-			if (MySettings.Default.MotorProtocol == 11)
+			if (MySettings.Default.MotorProtocol == (byte)Utils.Enums.BikeProtocol.AsiLuna)
 			{
 				MessageService.SendOnce(Request.ForwardAsiPasswordLunaWrite);
 			}

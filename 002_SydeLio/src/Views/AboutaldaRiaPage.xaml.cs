@@ -102,7 +102,7 @@ namespace SydeLio.Views
 
             // Protocol 11 shows only the firmware version; the current, voltage, RPM and lock
             // status lines are left out for it.
-            string detailsText = MySettings.Default.MotorProtocol == 11 ? "" :
+            string detailsText = MySettings.Default.MotorProtocol == (byte)Enums.BikeProtocol.AsiLuna ? "" :
                 $"Max Current: {maxCurrentExtractor.ExtractMaxCurrent}\n\tMax Voltage: {maxVoltageExtractor.ExtractMaxVoltage}\n\tMotor rated RPM: {ratedRPMExtractor.ExtractRatedRpm}\n\tStatus: {asiFlagsTxt}";
 
             string text = $"ASI controller:\n\tFirmware version: {versionExtractor.ExtractVersion}\n\t{detailsText}";
