@@ -481,7 +481,7 @@ namespace SydeLio
             // Track points
             List<double[]> coords = new();
             // Inserts points off the UI thread while a progress dialog is shown. A point whose
-            // time cannot be parsed throws and stops the import partway.
+            // time is missing or cannot be parsed is stored with the default time.
             await Task.Run(() =>
             {
                 var totalPts = GpxModel.Tracks[0].Segments.Sum(s => s.Points.Length);
@@ -499,7 +499,7 @@ namespace SydeLio
                                 Longitude = point.Longitude,
                                 Latitude = point.Latitude,
                                 Altitude = point.Elevation,
-                                DateTime = DateTime.Parse(point.DateTime),
+                                DateTime = DateTime.TryParse(point.DateTime, out var pointTime) ? pointTime : default,
                             };
 
                             App.DB_Trips.InsertTripDetailLock(tripDetailsItem);

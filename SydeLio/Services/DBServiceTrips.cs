@@ -224,12 +224,12 @@ namespace SydeLio.Services
         }
 
         /// <summary>
-        /// Sorts by ascending DateTime, so the first element is the oldest entry.
+        /// Sorts by descending DateTime, so the first element is the most recent entry.
         /// </summary>
         public TripDisplayStatsDetailsDB GetLastDisplayStats()
         {
             var res = Connection?.Table<TripDisplayStatsDetailsDB>().ToList();
-            res.Sort((a, b) => a.DateTime.CompareTo(b.DateTime));
+            res.Sort((a, b) => b.DateTime.CompareTo(a.DateTime));
             return res.FirstOrDefault();
         }
 

@@ -89,8 +89,9 @@ namespace SydeLio.Utils
             Log.Debug("Exporting log file");
 
             // The file must be closed before File.Move, or the move can fail on a file that is
-            // still open.
+            // still open. Clearing the writer makes the next write create a new log file.
             Writer?.Close();
+            _writer = null;
             
             // The second-resolution timestamp keeps the names of exports unique, for example
             // Log_SydeLio_240101T120000.txt.
@@ -109,8 +110,6 @@ namespace SydeLio.Utils
             });
 
             ExportedFilePath = newFilePath;
-            // Clearing the writer makes the next write create a new log file.
-            _writer = null;
             Log.Debug("Exported log file, set to recreate");
         }
 

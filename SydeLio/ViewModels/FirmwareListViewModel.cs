@@ -114,13 +114,6 @@ namespace SydeLio.ViewModels
             );
 
             Log.Debug($"Created {TAG} {TAG_ID}");
-
-            // After a successful update the page closes itself; this handler stays subscribed to a
-            // static event, so it can still run for pages created earlier.
-            DFUEvents.OnSuccess += (timeElapsed) =>
-            {
-                _ = Navigation.PopAsync();
-            };
         }
 
         private async Task ExecuteShowReleaseNotesCommand(FirmwareListLabelsViewModel item)
@@ -247,8 +240,17 @@ namespace SydeLio.ViewModels
             // starts, so no early event is missed.
             FirmwareUpdateDfuEventManager.Instance.SubscribeToDfuNrfEvents(ProgressDialog, item);
 
+            // After a successful update the page closes itself; the handler is subscribed to the
+            // static event only while this update runs.
+            Action<TimeSpan> onSuccess = (timeElapsed) =>
+            {
+                _ = Navigation.PopAsync();
+            };
+            DFUEvents.OnSuccess += onSuccess;
+
             DfuNrf dfuNrf = new DfuNrf();
             await dfuNrf.Start(DeviceToUpdate, firmwareFile, initFile);
+            DFUEvents.OnSuccess -= onSuccess;
 
             Log.Debug("Finished DFU...");
 

@@ -91,7 +91,7 @@ namespace SydeLio.ViewModels
             {
                 if (Items[i].Trip.KeyId == newTrip.Trip.KeyId)
                 {
-                    Items[i] = newTrip;
+                    Device.BeginInvokeOnMainThread(() => Items[i] = newTrip);
                     return;
                 }
             }
@@ -259,8 +259,8 @@ namespace SydeLio.ViewModels
                         await Task.Run(() =>
                         {
                             App.DB_Trips.DeleteTrip(tripsToDelete[i].Trip);
-                            Items.Remove(tripsToDelete[i]);
                         });
+                        Items.Remove(tripsToDelete[i]);
 
                     }
                 }
@@ -389,7 +389,7 @@ namespace SydeLio.ViewModels
         {
             // A null trip is ignored. New trips go to the top so the list stays newest first.
             if(trip != null)
-                await Task.Run(() => Items.Insert(0, new TripListLabelsViewModel(trip)));
+                await Device.InvokeOnMainThreadAsync(() => Items.Insert(0, new TripListLabelsViewModel(trip)));
         }
 
         /// <summary>

@@ -64,14 +64,14 @@ namespace SydeLio.Views
                     case "LevcanBasicSettingsRead":
                     {
                         // The second argument is passed through to FrameHelper.CheckCRC16
-                        // unchanged; a failed check only turns the notice into a failure.
+                        // unchanged; a failed check turns the notice into a failure.
                         bool res = FrameHelper.CheckCRC16(message.ReadBytes, 2);
 
                         Util.ToastResult(message.Event, res, 2500);
 
-                        // The payload is parsed even when the CRC check fails, so a corrupt frame
-                        // still reaches the view model.
-                        _vm.FromBinaryData(message.ReadBytes);
+                        // The payload is parsed only when the CRC check passes.
+                        if (res)
+                            _vm.FromBinaryData(message.ReadBytes);
                         break;
                     }
 

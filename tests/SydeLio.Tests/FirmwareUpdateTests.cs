@@ -1,5 +1,6 @@
 using System.IO.Compression;
 using Android.App;
+using SydeLio.DFU;
 using SydeLio.Languages;
 using SydeLio.Utils.FileHandlers;
 using SydeLio.ViewModels;
@@ -48,6 +49,8 @@ namespace SydeLio.Tests
                 using var image = new MemoryStream();
                 package.Entries.First(e => e.FullName.EndsWith(".bin")).Open().CopyTo(image);
                 Assert.Equal(image.ToArray(), app.Display.LastFirmware);
+                // no firmware list keeps its success handler after the update
+                Assert.True(app.WaitFor(() => DFUEvents.OnSuccess.GetInvocationList().All(h => h.Target is not FirmwareListViewModel)), "a firmware list still listens for success");
             }
             finally
             {

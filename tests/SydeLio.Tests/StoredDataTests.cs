@@ -74,6 +74,9 @@ namespace SydeLio.Tests
             // the same odometer reading again is the same ride
             Assert.Null(db.InsertTripDisplayStats(new TripDisplayStatsDetailsDB { DateTime = DateTime.Now, ODODistance = 1234, TripDistance = 150 }, Constants.TYPE_TRIP_DISPLAY_A));
             Assert.Equal(Constants.TYPE_TRIP_DISPLAY_A, Assert.Single(db.GetAllTrips()).TripType);
+            // the last stats are the most recent ones, not the last stored
+            db.InsertTripDisplayStats(new TripDisplayStatsDetailsDB { DateTime = DateTime.Now.AddDays(-1), ODODistance = 1000 }, Constants.TYPE_TRIP_DISPLAY_A);
+            Assert.Equal(1234, db.GetLastDisplayStats().ODODistance);
 
             db.UpdateRangeStat(new RangeStatsDB { Mac = "AA", Mode = 0, AssistLevel = 2, DistanceKm = 1.5, Energy = 20 });
             db.UpdateRangeStat(new RangeStatsDB { Mac = "AA", Mode = 0, AssistLevel = 2, DistanceKm = 2.5, Energy = 30 });
@@ -131,10 +134,11 @@ namespace SydeLio.Tests
         [Fact]
         public void ImportedGpxIsStoredOnceAsAGpxRideWithItsPointsAndLength()
         {
+            // the second point has no time
             var gpx = Path.Combine(app.DataDir, "t5-loop.gpx");
             File.WriteAllText(gpx, "<?xml version=\"1.0\"?><gpx version=\"1.1\" xmlns=\"http://www.topografix.com/GPX/1/1\"><trk><name>t5 loop</name><trkseg>"
                 + "<trkpt lat=\"38.7000\" lon=\"-9.1500\"><ele>10</ele><time>2024-05-01T10:00:00Z</time></trkpt>"
-                + "<trkpt lat=\"38.7100\" lon=\"-9.1500\"><ele>30</ele><time>2024-05-01T10:04:00Z</time></trkpt>"
+                + "<trkpt lat=\"38.7100\" lon=\"-9.1500\"><ele>30</ele></trkpt>"
                 + "<trkpt lat=\"38.7100\" lon=\"-9.1400\"><ele>20</ele><time>2024-05-01T10:07:00Z</time></trkpt></trkseg></trk></gpx>");
             app.SignIn();
             try

@@ -124,7 +124,7 @@ namespace SydeLio.Utils.FileHandlers
         /// the archive there again. The method returns nothing unless both a .bin entry and a .dat
         /// entry are found.
         /// </summary>
-        public static (Stream zipped, Stream dat) UnzipNrfFirmware(string filePath)
+        public static (Stream dat, Stream zipped) UnzipNrfFirmware(string filePath)
         {
             Stream resultZipped = null;
             Stream resultDat = null;
@@ -177,8 +177,7 @@ namespace SydeLio.Utils.FileHandlers
                 return (null, null);
             }
 
-            // The .dat stream comes first in the tuple, which lines it up with the "zipped" name,
-            // and the .bin stream goes into "dat".
+            // The .dat stream (init packet) comes first in the tuple, then the .bin stream (image).
             return (resultDat, resultZipped);
         }
 
